@@ -1,0 +1,7 @@
+namespace FenbeVel.FitMate.Forms.Utils
+{
+    public enum ImageOrientation
+    {
+        ImageToLeft, ImageOnTop, ImageToRight, ImageOnBottom, ImageCentered
+    }
+}

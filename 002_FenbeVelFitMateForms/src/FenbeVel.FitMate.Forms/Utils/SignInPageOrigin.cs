@@ -1,0 +1,7 @@
+namespace FenbeVel.FitMate.Forms.Utils
+{
+    public enum SignInPageOrigin
+    {
+        Restoration, Settings, Highscore, Home
+    }
+}

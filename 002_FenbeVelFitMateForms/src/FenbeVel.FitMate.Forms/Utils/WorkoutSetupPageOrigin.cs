@@ -1,0 +1,7 @@
+namespace FenbeVel.FitMate.Forms.Utils
+{
+    public enum WorkoutSetupPageOrigin
+    {
+        FirstRun, Main, WorkoutSelection, WorkoutSelectionAfterDeletion
+    }
+}

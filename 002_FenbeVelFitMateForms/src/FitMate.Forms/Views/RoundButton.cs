@@ -1,0 +1,9 @@
+namespace FenbeVel.FitMate.Forms.Views
+{
+    public class RoundButton : Xamarin.Forms.Button
+    {
+        public RoundButton() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FenbeVel.FitMate.Forms.ServerModels
+{
+    public class FeedbackRequest
+    {
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,34 @@
+using FenbeVel.FitMate.Forms.Repositories;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace FenbeVel.FitMate.Forms.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class UpgradeUserWelcomePage : ContentPage
+    {
+        public UpgradeUserWelcomePage()
+        {
+            InitializeComponent();
+        }
+
+        void OK_OnClicked(object sender, EventArgs e)
+        {
+            var settingRepo = DependencyService.Get<ISettingsRepository>();
+            var settings = settingRepo.Get();
+            settings.WelcomePageVersion = 1;
+            Task.Run(async () =>
+            {
+                await settingRepo.SaveSettingsAsync();
+                await App.LoadWorkoutAndHistories(settings);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Navigation.PushAsync(new MainPage());
+                    Navigation.RemovePage(this);
+                });
+            });
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace FenbeVel.FitMate.Forms.ViewModels
+{
+    public class ForgetPasswordViewModel : AAuthViewModel
+    {
+    }
+}
