@@ -24,8 +24,8 @@ namespace FenbeVel.FitMate.Forms.Services
         Task<List<T>> QueryAsyncAscending<T, U>(Expression<Func<T, bool>> condition, Expression<Func<T, U>> sortExpression) where T : new();
         Task<List<T>> QueryAsyncDescending<T, U>(Expression<Func<T, bool>> condition, Expression<Func<T, U>> sortExpression) where T : new();
 
-        Task<List<T>> QueryWithChildrenAsync<T>(Expression<Func<T, bool>> condition, bool recursive) where T : new();
-        Task<T> QueryWithChildrenAsync<T>(object primaryKey, bool recursive) where T : new();
+        Task<List<T>> QueryWithChildrenAsync<T>(Expression<Func<T, bool>> condition = null, bool recursive = false) where T : new();
+        Task<T> QueryWithChildrenAsync<T>(object primaryKey, bool recursive = false) where T : new();
 
         Task InsertAllAsync(IEnumerable<object> objs);
         Task InsertAsync(object obj);

@@ -139,7 +139,7 @@ namespace FenbeVel.FitMate.Forms.Services
             if (currentGroup.Exercises?.Count == 0 || currentGroup.Exercises == null || currentGroup.CurrentExerciseIndex == null || currentGroup.NumOfWorkoutSets == 0)
                 return 0;
 
-            return (((ExerciseOrderType)currentGroup.ExerciseOrder) == ExerciseOrderType.ByExercise) ? 
+            return (currentGroup.ExerciseOrder == ExerciseTrainingOrder.Circuit) ? 
                 ((((currentGroup.CurrentWorkoutSet - 1) * currentGroup.Exercises.Count ) + currentGroup.CurrentExerciseIndex.Value) * 100.0 / (currentGroup.NumOfWorkoutSets * currentGroup.Exercises.Count)) :
                 (((currentGroup.CurrentExerciseIndex.Value * currentGroup.NumOfWorkoutSets) + currentGroup.CurrentWorkoutSet - 1) * 100.0 / (currentGroup.NumOfWorkoutSets * currentGroup.Exercises.Count));
         }
@@ -172,7 +172,7 @@ namespace FenbeVel.FitMate.Forms.Services
             currentGroup.CurrentWorkoutHistoryId = wh?.HistoryId;
             if (tempExerciseHistory != null)
             {
-                tempExerciseHistory._HistoryId = wh?.HistoryId ?? 0L;
+                tempExerciseHistory._HistoryId = wh?.HistoryId ?? 0;
             }
         }
 
@@ -187,7 +187,7 @@ namespace FenbeVel.FitMate.Forms.Services
             currentGroup.CurrentExerciseHistoryId = eh?.RoundHistoryId;
             if (eh != null)
             {
-                tempExerciseHistory._HistoryId = tempWorkoutHistory?.HistoryId ?? 0L;
+                tempExerciseHistory._HistoryId = tempWorkoutHistory?.HistoryId ?? 0;
             }
         }
 

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace FenbeVel.BaseFormsLibrary.Services
+{
+    public interface IBasePlatformSpecificService
+    {
+        Task PresentPrivacyConsentForm();
+        bool IsPrivacyConsentRequired();
+    }
+}

@@ -1,0 +1,7 @@
+namespace FenbeVel.BaseFormsLibrary.Services
+{
+    public interface ILocalLogService
+    {
+        string GetLogFolder();
+    }
+}

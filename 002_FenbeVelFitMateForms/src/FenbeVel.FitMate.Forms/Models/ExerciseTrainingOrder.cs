@@ -1,0 +1,8 @@
+namespace FenbeVel.FitMate.Forms.Models
+{
+    public enum ExerciseTrainingOrder
+    {
+        Circuit = 0,
+        Station = 1
+    }
+}

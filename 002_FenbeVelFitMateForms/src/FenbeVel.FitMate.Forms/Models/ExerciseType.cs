@@ -1,0 +1,8 @@
+namespace FenbeVel.FitMate.Forms.Models
+{
+    public enum ExerciseType
+    {
+        TimeBased = 0,
+        QuantityBased = 1
+    }
+}

@@ -1,0 +1,4 @@
+// namespaces that the code only imports
+namespace FenbeVel.FitMate.Forms.Interfaces
+{
+}

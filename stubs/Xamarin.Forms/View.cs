@@ -1,0 +1,7 @@
+// Stand-in for Xamarin.Forms' View (placeholder until the element tree lands)
+namespace Xamarin.Forms
+{
+    public class View
+    {
+    }
+}

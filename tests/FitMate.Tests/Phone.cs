@@ -1,0 +1,35 @@
+using FenbeVel.BaseFormsLibrary.Services;
+using FenbeVel.FitMate.Forms.Droid.Services;
+using FenbeVel.FitMate.Forms.Repositories;
+using FenbeVel.FitMate.Forms.Services;
+using Xamarin.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FitMate.Tests
+{
+    // a phone's private storage: a new data folder is a new install, and each call starts the data layer afresh on it.
+    // Environment.SpecialFolder.Personal is the data folder's Documents here, as .NET finds it under HOME.
+    public static class Phone
+    {
+        public static string NewDataFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "fitmate-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "Documents"));
+            return folder;
+        }
+
+        public static void StartDataLayer(string dataFolder)
+        {
+            Environment.SetEnvironmentVariable("HOME", dataFolder);
+            DependencyService.Register<ILocalStorageService, LocalStorageService>();
+            DependencyService.Register<ISQLService, SQLService>();
+            DependencyService.Register<IWorkoutRepository, WorkoutRepository>();
+            DependencyService.Register<IWorkoutHistoryRepository, WorkoutHistoryRepository>();
+            DependencyService.Register<IExerciseRepository, ExerciseRepository>();
+            DependencyService.Register<IExerciseHistoryRepository, ExerciseHistoryRepository>();
+            DependencyService.Register<IShadowRepository, ShadowRepository>();
+            DependencyService.Register<ISettingsRepository, SettingsRepository>();
+        }
+    }
+}
