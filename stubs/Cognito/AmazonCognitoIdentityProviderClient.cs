@@ -5,7 +5,6 @@ using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -23,7 +22,7 @@ namespace Amazon.CognitoIdentityProvider
     public class AmazonCognitoIdentityProviderConfig : ClientConfig
     {
         public AmazonCognitoIdentityProviderConfig()
-            : base(new DefaultConfigurationProvider(Array.Empty<IDefaultConfiguration>()))
+            : base(new DefaultConfigurationProvider(new[] { new DefaultConfiguration { Name = DefaultConfigurationMode.Standard } }))
         {
         }
 
@@ -147,11 +146,11 @@ namespace Amazon.CognitoIdentityProvider
             return new T
             {
                 HttpStatusCode = response.Status,
-                ResponseMetadata = new ResponseMetadata { RequestId = response.RequestId }
+                ResponseMetadata = new ResponseMetadata()
             };
         }
 
-        private async Task<(System.Net.HttpStatusCode Status, string RequestId, JsonNode Body)> SendAsync(string operation, JsonObject body, CancellationToken cancellationToken)
+        private async Task<(System.Net.HttpStatusCode Status, JsonNode Body)> SendAsync(string operation, JsonObject body, CancellationToken cancellationToken)
         {
             var endpoint = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL");
             if (string.IsNullOrWhiteSpace(endpoint))
@@ -169,8 +168,6 @@ namespace Amazon.CognitoIdentityProvider
                 {
                     var text = await response.Content.ReadAsStringAsync(cancellationToken);
                     var json = string.IsNullOrWhiteSpace(text) ? new JsonObject() : JsonNode.Parse(text);
-                    response.Headers.TryGetValues("x-amzn-RequestId", out var ids);
-                    var requestId = ids == null ? null : string.Join(",", ids);
 
                     if (!response.IsSuccessStatusCode)
                     {
@@ -179,11 +176,10 @@ namespace Amazon.CognitoIdentityProvider
                         error.ErrorCode = type;
                         error.ErrorType = ErrorType.Sender;
                         error.StatusCode = response.StatusCode;
-                        error.RequestId = requestId;
                         throw error;
                     }
 
-                    return (response.StatusCode, requestId, json);
+                    return (response.StatusCode, json);
                 }
             }
         }
