@@ -1,7 +1,0 @@
-// Stand-in for Xamarin.Forms' View (placeholder until the element tree lands)
-namespace Xamarin.Forms
-{
-    public class View
-    {
-    }
-}
