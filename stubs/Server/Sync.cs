@@ -8,13 +8,13 @@ namespace FitMate.Server
 {
     public class Sync
     {
-        // path segment -> (JSON prefix, child kind deleted with it, key naming the parent)
-        public static readonly Dictionary<string, (string Prefix, string Child, string ParentKey)> Kinds = new Dictionary<string, (string, string, string)>
+        // path segment -> prefix of the JSON lists
+        public static readonly Dictionary<string, string> Kinds = new Dictionary<string, string>
         {
-            ["workout"] = ("Workout", "exercise", null),
-            ["exercise"] = ("Exercise", null, "WorkoutGlobalId"),
-            ["wohistory"] = ("WorkoutHistory", "exhistory", null),
-            ["exhistory"] = ("ExerciseHistory", null, "WorkoutHistoryGlobalId")
+            ["workout"] = "Workout",
+            ["exercise"] = "Exercise",
+            ["wohistory"] = "WorkoutHistory",
+            ["exhistory"] = "ExerciseHistory"
         };
 
         // One client's sync of one kind, over the chunks it splits it into ([StartUTCInclusive, EndUTCExclusive) by L).
@@ -37,7 +37,7 @@ namespace FitMate.Server
 
         public JsonObject SyncDown(PoolUser user, string kind, JsonObject request)
         {
-            var prefix = Kinds[kind].Prefix;
+            var prefix = Kinds[kind];
             var records = data.RecordsOf(user, kind);
             var setOne = Statuses(request, prefix + "SetOne");
             var setThree = Statuses(request, prefix + "SetThree");
@@ -79,7 +79,9 @@ namespace FitMate.Server
                     }
                     else
                     {
-                        Delete(user, kind, g, l, now);
+                        record.Deleted = true;
+                        record.L = l;
+                        record.TouchedTicks = now;
                     }
                 }
             }
@@ -113,7 +115,7 @@ namespace FitMate.Server
 
         public void SyncUp(PoolUser user, string kind, JsonObject request)
         {
-            var prefix = Kinds[kind].Prefix;
+            var prefix = Kinds[kind];
             var records = data.RecordsOf(user, kind);
             var now = DateTime.UtcNow.Ticks;
             foreach (var list in new[] { "A", "BClient", "EClient" })
@@ -181,23 +183,6 @@ namespace FitMate.Server
             session.Mentioned.UnionWith(mentioned);
             session.NextStart = end;
             return session;
-        }
-
-        // Tombstones a record and, as the client deletes a workout's exercises (a history's rounds) with it, its children.
-        private void Delete(PoolUser user, string kind, string g, long l, long now)
-        {
-            var record = data.RecordsOf(user, kind)[g];
-            record.Deleted = true;
-            record.L = Math.Max(record.L, l);
-            record.TouchedTicks = now;
-            var child = Kinds[kind].Child;
-            if (child != null)
-            {
-                foreach (var (childG, childRecord) in data.RecordsOf(user, child).Where(r => !r.Value.Deleted && ServerData.Str(r.Value.Body, Kinds[child].ParentKey) == g).ToList())
-                {
-                    Delete(user, child, childG, record.L, now);
-                }
-            }
         }
 
         private static List<(string G, long L)> Statuses(JsonObject request, string name)
