@@ -1,0 +1,41 @@
+// Stand-in for the phone's main looper and its screen/speaker output: what Android runs later on its main thread
+// is posted to the current SynchronizationContext (the runner's main-thread queue), else run in order on a pool thread;
+// what the device shows or plays is printed as one line "[kind] text".
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Android.OS
+{
+    internal static class Looper
+    {
+        static readonly object locker = new object();
+        static Task last = Task.CompletedTask;
+
+        public static void Post(Action action)
+        {
+            var context = SynchronizationContext.Current;
+            if (context != null)
+            {
+                context.Post(_ => action(), null);
+                return;
+            }
+            lock (locker)
+                last = last.ContinueWith(_ => Run(action), TaskScheduler.Default);
+        }
+
+        public static void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine(ex);
+            }
+        }
+
+        public static void Show(string kind, string text) => Console.WriteLine("[" + kind + "] " + text);
+    }
+}
