@@ -190,9 +190,9 @@ namespace Android.App
 
         public virtual NotificationChannel GetNotificationChannel(string channelId) => channels.GetValueOrDefault(channelId);
 
-        public virtual void Notify(int id, Notification notification) => Looper.Show("notification", notification.Title + ": " + notification.Text);
+        public virtual void Notify(int id, Notification notification) => Shown.Line("notification", notification.Title + ": " + notification.Text);
 
-        public virtual void Cancel(int id) => Looper.Show("notification", "cleared");
+        public virtual void Cancel(int id) => Shown.Line("notification", "cleared");
     }
 
     [Flags]
@@ -221,9 +221,9 @@ namespace Android.App
         public virtual void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {
             var at = DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis).LocalDateTime;
-            Looper.Show("alarm", "set for " + at.ToString("yyyy-MM-dd HH:mm") + " -> " + operation.Intent.ComponentType?.Name);
+            Shown.Line("alarm", "set for " + at.ToString("yyyy-MM-dd HH:mm") + " -> " + operation.Intent.ComponentType?.Name);
         }
 
-        public virtual void Cancel(PendingIntent operation) => Looper.Show("alarm", "cancelled -> " + operation.Intent.ComponentType?.Name);
+        public virtual void Cancel(PendingIntent operation) => Shown.Line("alarm", "cancelled -> " + operation.Intent.ComponentType?.Name);
     }
 }

@@ -38,7 +38,7 @@ namespace Android.Content
 
         public virtual Java.Lang.Object GetSystemService(string name) => systemServices.GetValueOrDefault(name);
 
-        public virtual void StartActivity(Intent intent) => Looper.Show("intent", (intent.Action ?? intent.ComponentType?.FullName) + " " + intent.Data);
+        public virtual void StartActivity(Intent intent) => Shown.Line("intent", (intent.Action ?? intent.ComponentType?.FullName) + " " + intent.Data);
 
         public virtual ComponentName StartService(Intent service)
         {

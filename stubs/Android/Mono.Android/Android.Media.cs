@@ -51,7 +51,7 @@ namespace Android.Media
         {
         }
 
-        public virtual void Start() => Looper.Show("sound", name);
+        public virtual void Start() => Shown.Line("sound", name);
 
         public virtual void Release()
         {

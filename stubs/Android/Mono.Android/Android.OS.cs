@@ -41,6 +41,6 @@ namespace Android.OS
     {
         public virtual void Vibrate(VibrationEffect vibe) => Vibrate(vibe.Milliseconds);
 
-        public virtual void Vibrate(long milliseconds) => Looper.Show("vibrate", milliseconds + " ms");
+        public virtual void Vibrate(long milliseconds) => Shown.Line("vibrate", milliseconds + " ms");
     }
 }

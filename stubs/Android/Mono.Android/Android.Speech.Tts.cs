@@ -21,7 +21,7 @@ namespace Android.Speech.Tts
 
         public virtual OperationResult Speak(string text, QueueMode queueMode, Bundle @params, string utteranceId)
         {
-            Looper.Show("speak", text);
+            Shown.Line("speak", text);
             return OperationResult.Success;
         }
 

@@ -15,6 +15,6 @@ namespace Android.Widget
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { text = text };
 
-        public virtual void Show() => Looper.Show("toast", text);
+        public virtual void Show() => Shown.Line("toast", text);
     }
 }

@@ -8,8 +8,8 @@ namespace AndroidHUD
     {
         public static AndHUD Shared { get; } = new AndHUD();
 
-        public void Show(Context context, string status = null) => Looper.Show("loading", status ?? "shown");
+        public void Show(Context context, string status = null) => Shown.Line("loading", status ?? "shown");
 
-        public void Dismiss(Context context = null) => Looper.Show("loading", "dismissed");
+        public void Dismiss(Context context = null) => Shown.Line("loading", "dismissed");
     }
 }

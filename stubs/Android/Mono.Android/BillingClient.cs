@@ -215,7 +215,7 @@ namespace Android.BillingClient.Api
         {
             var sku = @params.SkuDetails.Sku;
             var code = Owned().Any(p => p.Sku == sku) ? BillingResponseCode.ItemAlreadyOwned : BillingResponseCode.UserCanceled;
-            Looper.Show("billing", sku + ": " + code);
+            Shown.Line("billing", sku + ": " + code);
             Looper.Post(() => listener.OnPurchasesUpdated(new BillingResult(code), null));
             return new BillingResult(BillingResponseCode.Ok);
         }

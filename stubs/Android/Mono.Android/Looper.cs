@@ -35,7 +35,10 @@ namespace Android.OS
                 Console.Error.WriteLine(ex);
             }
         }
+    }
 
-        public static void Show(string kind, string text) => Console.WriteLine("[" + kind + "] " + text);
+    internal static class Shown
+    {
+        public static void Line(string kind, string text) => Console.WriteLine(("[" + kind + "] " + text).TrimEnd());
     }
 }
