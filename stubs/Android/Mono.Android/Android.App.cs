@@ -16,6 +16,8 @@ namespace Android.App
 
     public class Activity : Context
     {
+        public Activity() => Looper.Main ??= System.Threading.SynchronizationContext.Current;
+
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
         }

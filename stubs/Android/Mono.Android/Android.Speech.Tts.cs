@@ -1,5 +1,6 @@
-// Stand-in for Android.Speech.Tts (Mono.Android): the text-to-speech engine is ready at once (its init listener is
-// called back with success on the main thread) and what it speaks is printed "[speak] text".
+// Stand-in for Android.Speech.Tts (Mono.Android): the text-to-speech engine is ready once bound (its init listener is
+// called back with success on the main thread a moment later) and what it speaks is printed "[speak] text".
+using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
 
@@ -17,7 +18,8 @@ namespace Android.Speech.Tts
 
     public class TextToSpeech : Java.Lang.Object
     {
-        public TextToSpeech(Context context, IOnInitListener listener) => Looper.Post(() => listener.OnInit(OperationResult.Success));
+        public TextToSpeech(Context context, IOnInitListener listener) =>
+            Task.Delay(50).ContinueWith(_ => Looper.Post(() => listener.OnInit(OperationResult.Success)));
 
         public virtual OperationResult Speak(string text, QueueMode queueMode, Bundle @params, string utteranceId)
         {

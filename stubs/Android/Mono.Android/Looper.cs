@@ -1,6 +1,6 @@
 // Stand-in for the phone's main looper and its screen/speaker output: what Android runs later on its main thread
-// is posted to the current SynchronizationContext (the runner's main-thread queue), else run in order on a pool thread;
-// what the device shows or plays is printed as one line "[kind] text".
+// is posted to the main thread's SynchronizationContext (the runner's queue, taken where the first activity is made),
+// else run in order on a pool thread; what the device shows or plays is printed as one line "[kind] text".
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,9 +12,11 @@ namespace Android.OS
         static readonly object locker = new object();
         static Task last = Task.CompletedTask;
 
+        public static SynchronizationContext Main { get; set; }
+
         public static void Post(Action action)
         {
-            var context = SynchronizationContext.Current;
+            var context = Main ?? SynchronizationContext.Current;
             if (context != null)
             {
                 context.Post(_ => action(), null);
