@@ -45,8 +45,7 @@ namespace Android.App
 
     public enum StartCommandResult
     {
-        Sticky = 1,
-        NotSticky = 2
+        Sticky = 1
     }
 
     [Flags]

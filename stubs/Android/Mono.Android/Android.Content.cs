@@ -52,7 +52,7 @@ namespace Android.Content
                 }
                 running.OnStartCommand(service, 0, ++startId);
             });
-            return new ComponentName(service.ComponentType);
+            return new ComponentName();
         }
 
         public virtual bool StopService(Intent name)
@@ -69,9 +69,6 @@ namespace Android.Content
 
     public class ComponentName : Java.Lang.Object
     {
-        public ComponentName(Type type) => ClassName = type.FullName;
-
-        public string ClassName { get; }
     }
 
     [Flags]
