@@ -30,6 +30,9 @@ namespace FitMate.Tests
             DependencyService.Register<IExerciseHistoryRepository, ExerciseHistoryRepository>();
             DependencyService.Register<IShadowRepository, ShadowRepository>();
             DependencyService.Register<ISettingsRepository, SettingsRepository>();
+            DependencyService.Register<IPlatformSpecificService, PlatformSpecificService>();
+            DependencyService.Register<IWearService, WearService>();
+            DependencyService.Register<IAWSService, AWSService>();
         }
     }
 }

@@ -22,6 +22,6 @@ namespace FenbeVel.FitMate.Forms.Services
 
         void PerformBackgroundSync();
 
-        (double, double) GetAbsCoordinate(View v);
+        (double x, double y) GetAbsCoordinate(View v);
     }
 }

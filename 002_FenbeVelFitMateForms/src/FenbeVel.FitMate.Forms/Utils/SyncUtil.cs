@@ -22,7 +22,7 @@ namespace FenbeVel.FitMate.Forms.Utils
                                                           IExerciseHistoryRepository exerciseHistoryRepo,
                                                           IShadowRepository shadowRepo,
                                                           IAWSService awsService,
-                                                          Action<string, double> progressUpdate)
+                                                          Action<string, double> progressUpdate = null)
         {
             progressUpdate?.Invoke(AppResources.Preparing, 0.03);
 
@@ -354,7 +354,7 @@ namespace FenbeVel.FitMate.Forms.Utils
                                                            IExerciseHistoryRepository exerciseHistoryRepo,
                                                            IShadowRepository shadowRepo,
                                                            IAWSService awsService,
-                                                           Action<string, double> progressUpdate)
+                                                           Action<string, double> progressUpdate = null)
         {
             progressUpdate?.Invoke(AppResources.Preparing, 0.5);
 

@@ -18,8 +18,8 @@ namespace FenbeVel.FitMate.Forms.Services
     public abstract class AStravaService : IStravaService
     {
         private const string AUTHORIZATION_HEADER = "Authorization";
-        private static readonly string TOKEN_URL = "https://api.workout-app.example/strava/token";
-        protected const string AUTH_URL = "https://www.strava.com/oauth/mobile/authorize" +
+        private static readonly string TOKEN_URL = (Environment.GetEnvironmentVariable("FITMATE_SERVER_URL") ?? "https://api.workout-app.example") + "/strava/token";
+        protected static readonly string AUTH_URL = (Environment.GetEnvironmentVariable("FITMATE_SERVER_URL") ?? "https://www.strava.com") + "/oauth/mobile/authorize" +
             "?client_id=YOUR_STRAVA_CLIENT_ID" +
             "&redirect_uri=fitmate%3A%2F%2Fworkout-app.example" +
             "&response_type=code" +
@@ -117,7 +117,7 @@ namespace FenbeVel.FitMate.Forms.Services
 
                 var content = new FormUrlEncodedContent(parameters);
 
-                HttpResponseMessage xxRespMsg = await client.PostAsync("https://www.strava.com/api/v3/activities", content);
+                HttpResponseMessage xxRespMsg = await client.PostAsync((Environment.GetEnvironmentVariable("FITMATE_SERVER_URL") ?? "https://www.strava.com") + "/api/v3/activities", content);
                 if (xxRespMsg.IsSuccessStatusCode || xxRespMsg.StatusCode == HttpStatusCode.Conflict)
                 {
                     settings.StravaCreateCount++;

@@ -14,7 +14,7 @@ namespace FenbeVel.FitMate.Forms.Services
 		public abstract string GetCustomerBuildNumber();
 		public abstract int GetInternalBuildNumber();
 		public abstract void PerformBackgroundSync();
-		public abstract (double density, double top) GetAbsCoordinate(View v);
+		public abstract (double x, double y) GetAbsCoordinate(View v);
 		public abstract Task PresentPrivacyConsentForm();
 		public abstract bool IsPrivacyConsentRequired();
 

@@ -26,11 +26,12 @@ namespace FenbeVel.FitMate.Forms.Services
 
         private const string AUTHORIZATION_HEADER = "Authorization";
 
-        private static readonly string SYNC_URL = "https://api.fitness.example/{0}/sync";
-        private static readonly string FEEDBACK_URL = "https://api.fitness.example/feedback";
-        private static readonly string HIGHSCORE_GET_URL = "https://api.fitness.example/highscore/get";
-        private static readonly string PREMIUM_VALIDATE_URL = "https://api.fitness.example/premium/validate";
-        private static readonly string HOME_URL = "https://api.fitness.example/home";
+        private static readonly string SERVER_URL = Environment.GetEnvironmentVariable("FITMATE_SERVER_URL") ?? "https://api.fitness.example";
+        private static readonly string SYNC_URL = SERVER_URL + "/{0}/sync";
+        private static readonly string FEEDBACK_URL = SERVER_URL + "/feedback";
+        private static readonly string HIGHSCORE_GET_URL = SERVER_URL + "/highscore/get";
+        private static readonly string PREMIUM_VALIDATE_URL = SERVER_URL + "/premium/validate";
+        private static readonly string HOME_URL = SERVER_URL + "/home";
 
         private CognitoUserPool cognitoUserPool;
         private CognitoUser currentUser;
