@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using FenbeVel.BaseFormsLibrary.Services;
 using FenbeVel.BaseFormsLibrary.Utils;
 using FenbeVel.BaseFormsLibrary.Models.Purchase;
+using PurchaseState = FenbeVel.BaseFormsLibrary.Models.Purchase.PurchaseState;
 using FenbeVel.BaseDroidLibrary.Services.Purchase;
 using Android.BillingClient.Api;
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using FenbeVel.BaseFormsLibrary.Utils;
 using FenbeVel.BaseFormsLibrary.Models.Purchase;
+using PurchaseState = FenbeVel.BaseFormsLibrary.Models.Purchase.PurchaseState;
 using Android.BillingClient.Api;
 using Xamarin.Essentials;
 

@@ -1,0 +1,9 @@
+namespace FenbeVel.BaseFormsLibrary.Models.Purchase
+{
+    public enum PurchaseState
+    {
+        Purchased,
+        Pending,
+        Other
+    }
+}
