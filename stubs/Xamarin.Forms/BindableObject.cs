@@ -63,7 +63,6 @@ namespace Xamarin.Forms
         bool bindingContextInherited = true;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -83,14 +82,6 @@ namespace Xamarin.Forms
                 RemoveBinding(property);
             SetValueCore(property, value);
         }
-
-        public void ClearValue(BindableProperty property)
-        {
-            localValues.Remove(property);
-            SetValueCore(property, property.DefaultValue);
-        }
-
-        public bool IsSet(BindableProperty property) => values.ContainsKey(property);
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
@@ -124,7 +115,6 @@ namespace Xamarin.Forms
             var old = GetValue(property);
             if (Equals(old, value) && values.ContainsKey(property))
                 return;
-            OnPropertyChanging(property.PropertyName);
             values[property] = value;
             property.PropertyChanged?.Invoke(this, old, value);
             OnPropertyChanged(property.PropertyName);
@@ -146,9 +136,7 @@ namespace Xamarin.Forms
             OnBindingContextChanged();
         }
 
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
+        protected virtual void OnBindingContextChanged()
         {
         }
 
