@@ -45,7 +45,7 @@ namespace Xamarin.Forms
 
         On Match => Platforms.FirstOrDefault(o => o.Platform?.Contains(Device.RuntimePlatform) == true);
 
-        public bool HasValue => Match != null;
+        internal bool HasValue => Match != null;
 
         public static implicit operator T(OnPlatform<T> onPlatform)
             => onPlatform.Match == null ? default : (T)Xaml.ValueConverter.Convert(onPlatform.Match.Value, typeof(T));
