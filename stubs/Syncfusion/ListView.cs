@@ -31,6 +31,10 @@ namespace Syncfusion.ListView.XForms
             propertyChanged: (b, o, n) => ((SfListView)b).ItemsSourceChanged((IEnumerable)o, (IEnumerable)n));
 
         DataTemplate itemTemplate;
+        DataTemplate groupHeaderTemplate;
+        DataTemplate headerTemplate;
+        DataTemplate footerTemplate;
+        DataSource.DataSource dataSource = new DataSource.DataSource();
         List<Element> rows;
 
         public IEnumerable ItemsSource
@@ -39,20 +43,37 @@ namespace Syncfusion.ListView.XForms
             set => SetValue(ItemsSourceProperty, value);
         }
 
+        // Setting a template or the data source remakes the rows.
         public DataTemplate ItemTemplate
         {
             get => itemTemplate;
-            set
-            {
-                itemTemplate = value;
-                rows = null;
-            }
+            set => Reset(itemTemplate = value);
         }
 
-        public DataTemplate GroupHeaderTemplate { get; set; }
-        public DataTemplate HeaderTemplate { get; set; }
-        public DataTemplate FooterTemplate { get; set; }
-        public DataSource.DataSource DataSource { get; set; } = new DataSource.DataSource();
+        public DataTemplate GroupHeaderTemplate
+        {
+            get => groupHeaderTemplate;
+            set => Reset(groupHeaderTemplate = value);
+        }
+
+        public DataTemplate HeaderTemplate
+        {
+            get => headerTemplate;
+            set => Reset(headerTemplate = value);
+        }
+
+        public DataTemplate FooterTemplate
+        {
+            get => footerTemplate;
+            set => Reset(footerTemplate = value);
+        }
+
+        public DataSource.DataSource DataSource
+        {
+            get => dataSource;
+            set => Reset(dataSource = value);
+        }
+
         public AutoFitMode AutoFitMode { get; set; }
         public SelectionMode SelectionMode { get; set; }
         public double ItemSize { get; set; }
@@ -120,5 +141,7 @@ namespace Syncfusion.ListView.XForms
         }
 
         void SourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => rows = null;
+
+        void Reset(object changed) => rows = null;
     }
 }

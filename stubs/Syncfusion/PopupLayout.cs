@@ -73,6 +73,7 @@ namespace Syncfusion.XForms.PopupLayout
         {
             if (Open)
                 return;
+            Open = true;
             if (Parent == null && Application.Current?.VisiblePage is Page page)
             {
                 while (page is NavigationPage navigationPage)
@@ -81,9 +82,10 @@ namespace Syncfusion.XForms.PopupLayout
                 lock (floating)
                     floating.Add(this);
             }
+            // The popup's view takes this layout's BindingContext as it is now.
+            PopupView.Parent = this;
             if (PopupView.ContentTemplate?.CreateContent() is View content)
                 PopupView.Content = content;
-            Open = true;
         }
 
         // Where it shows does not matter on the console screen.
