@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using FenbeVel.BaseFormsLibrary.Utils;
 using FenbeVel.FitMate.Forms.Models;
+using FenbeVel.FitMate.Forms.Repositories;
 using FenbeVel.FitMate.Forms.Resources;
 using FenbeVel.FitMate.Forms.Services;
 using FenbeVel.FitMate.Forms.Utils;
@@ -24,6 +25,8 @@ namespace FenbeVel.FitMate.Forms.Views
         public HistoryPage()
         {
             InitializeComponent();
+            WeekList.ItemTemplate = new DataTemplate(LoadWeekTemplate);
+            MainList.ItemTemplate = CreateHistoryItemTemplate();
 
             Title = AppResources.History;
             NavigationPage.SetBackButtonTitle(this, string.Empty);
@@ -130,25 +133,27 @@ namespace FenbeVel.FitMate.Forms.Views
         {
             Task.Run(async () =>
             {
-                var athlete = await stravaService.GetAuthenticatedAthlete();
-                if (athlete == null) return;
+                var originalHistory = woHistory.GetOriginalHistory();
 
-                var calories = DomainUtils.GetActiveCalories(woHistory.WorkoutHistory);
-                var repRange = DomainUtils.GetRepRange(woHistory.WorkoutHistory);
-                var repText = repRange.Start == repRange.End ? $"{repRange.Start} reps" : $"{repRange.Start} - {repRange.End} reps";
-                var results = await stravaService.CreateActivity(
-                    $"Fitmate {woHistory.WorkoutHistory.WorkoutType}",
-                    $"Target: {repText}\nI did {woHistory.WorkoutHistory.FinishCount} reps",
-                    DateTime.Parse(woHistory.WorkoutHistory.DateFinished),
-                    $"PT{(woHistory.WorkoutHistory.DurationInSeconds / 60).ToString("0")}M{(woHistory.WorkoutHistory.DurationInSeconds % 60).ToString("00")}S",
-                    SportConstants.VirtualWorkout,
-                    calories,
-                    VersionTracking.CurrentVersion);
+                var result = await stravaService.CreateActivity(originalHistory);
 
-                if (results != null && results.Length > 0)
+                if (string.IsNullOrWhiteSpace(result))
                 {
-                    var vm = (HistoryViewModel) BindingContext;
-                    vm.UpdateWorkoutHistoryStrava(woHistory.WorkoutHistory.Id, results[0], stravaService.GetActivityUrl(results[0]));
+                    originalHistory.HasStrava = true;
+
+                    await DependencyService.Get<IWorkoutHistoryRepository>().UpdateHasStrava(originalHistory);
+
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        woHistory.StartTimeString += " (Strava)";
+                    });
+                }
+                else
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        DisplayAlert(AppResources.Error, result, AppResources.OK);
+                    });
                 }
             });
         }

@@ -11,40 +11,8 @@ using mt = MarcTron.Plugin.Controls;
 
 namespace FenbeVel.FitMate.Forms.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HistoryPage : NoStatusBarPage
     {
-        public HistoryPage(bool fromWatch)
-        {
-            InitializeComponent();
-#pragma warning disable XCT001 // API is for evaluation only and is subject to change or removal in future updates. Suppress this diagnostic to proceed.
-            if(DeviceInfo.Idiom == DeviceIdiom.Tablet)
-            {
-                mt.MtAdmobBannerView adv = new mt.MtAdmobBannerView();
-                adv.AdUnitId = ConstantManager.BannerAdID;
-                adv.AdSize = mt.AdSize.FULL_BANNER;
-                adv.HeightRequest = 60;
-                adv.VerticalOptions = LayoutOptions.End;
-                adv.HorizontalOptions = LayoutOptions.Center;
-                griAd.Add(adv, 0, 0);
-                listView.HeightRequest = this.Height - 60;
-            }
-            else
-                griAd.IsVisible = false;
-#pragma warning restore XCT001 // API is for evaluation only and is subject to change or removal in future updates. Suppress this diagnostic to proceed.
-            BindingContext = new HistoryViewModel(fromWatch);
-        }
-
-        private object FindResource(string key)
-        {
-            object value = null;
-            if (Resources != null && Resources.TryGetValue(key, out value))
-                return value;
-            if (Application.Current != null)
-                Application.Current.Resources.TryGetValue(key, out value);
-            return value;
-        }
-
         private DataTemplate CreateHistoryItemTemplate()
         {
             return new DataTemplate(() =>

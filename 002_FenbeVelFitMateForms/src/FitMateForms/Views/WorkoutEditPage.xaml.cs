@@ -71,35 +71,9 @@ namespace FenbeVel.FitMate.Forms.Views
             });
         }
 
-        private void Done_OnClicked(object sender, EventArgs e)
+        private async void Done_OnClicked(object sender, EventArgs e)
         {
-            var context = (WorkoutEditViewModel) BindingContext;
-            if (!context.HasWarmupTime && context.NumOfExercises == 0)
-            {
-                Device.BeginInvokeOnMainThread(async () =>
-                    await DisplayAlert(AppResources.Oops, AppResources.AddOneExerciseError, AppResources.IGotYa));
-                return;
-            }
-
-            if (string.IsNullOrWhiteSpace(context.WorkoutName))
-            {
-                Device.BeginInvokeOnMainThread(async () =>
-                    await DisplayAlert(AppResources.Oops, AppResources.AddWorkoutNameBeforeSaveError,
-                        AppResources.IGotYa));
-                return;
-            }
-
-            BusyIndicator.IsRunning = true;
-            Task.Run(async () =>
-            {
-                var result = await context.SaveWorkout();
-                await WorkoutRepository.TrainingWorkoutTag.Clear();
-                BusyIndicator.IsRunning = false;
-                if (result) await Navigation.PopAsync();
-                else
-                    await DisplayAlert(AppResources.Oops, AppResources.FailToAccessDatabase,
-                        AppResources.IGotYa);
-            });
+            await Save();
             LogUtil.LogEvent("WorkoutEditDone");
         }
 

@@ -32,13 +32,6 @@ namespace FenbeVel.FitMate.Forms.Views
             });
         }
 
-        public void OtherWorkoutDelete_OnClicked(object sender, EventArgs e)
-        {
-            var deleteButton = sender as ImageButton;
-            var context = BindingContext as MainViewModel;
-            context.OtherWorkoutSelectModel.DeleteWorkoutGroup((string)deleteButton.CommandParameter).SilentAwait();
-        }
-
         private DataTemplate CreateOtherWorkoutItemTemplate()
         {
             return new DataTemplate(() =>

@@ -22,6 +22,7 @@ namespace FenbeVel.FitMate.Forms.Views
         public SecondSetupPage(WorkoutSetupPageOrigin origin)
         {
             InitializeComponent();
+            ExerciseList.ItemTemplate = new DataTemplate(LoadExerciseTemplate);
             var context = (SecondSetupViewModel) BindingContext;
             context.Origin = origin;
             NavigationPage.SetBackButtonTitle(this, string.Empty);
@@ -110,19 +111,35 @@ namespace FenbeVel.FitMate.Forms.Views
             if (!context.HasWarmupTime && context.NumOfExercises == 0)
             {
                 Device.BeginInvokeOnMainThread(async () =>
-                    await DisplayAlert(AppResources.NoExercisesInTitle, AppResources.NoExercisesInMessage,
+                    await DisplayAlert(AppResources.Error, AppResources.WorkoutWithoutWarmupNeedAtLeastOne,
                         AppResources.OK));
             }
             else if (string.IsNullOrWhiteSpace(context.NewWorkoutName))
             {
                 Device.BeginInvokeOnMainThread(async () =>
-                    await DisplayAlert(AppResources.NoWorkoutNameTitle, AppResources.NoWorkoutNameMessage,
+                    await DisplayAlert(AppResources.Error, AppResources.WorkoutNameCantBeEmpty,
                         AppResources.OK));
             }
             else
             {
                 BusyIndicator.IsRunning = true;
-                Task.Run(async () => await context.ConfirmWorkout());
+                Task.Run(SaveWorkout);
+            }
+
+            async Task SaveWorkout()
+            {
+                await context.Commit();
+                context.ResetIsDirty();
+
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    BusyIndicator.IsRunning = false;
+
+                    Navigation.PushAsync(new MainPage());
+                    Navigation.RemovePage(this);
+
+                    LogUtil.LogEvent("SetupDone", null, true);
+                });
             }
         }
 

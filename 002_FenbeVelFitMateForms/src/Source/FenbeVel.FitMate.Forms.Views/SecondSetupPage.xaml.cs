@@ -5,7 +5,12 @@ namespace FenbeVel.FitMate.Forms.Views
 {
 	public partial class SecondSetupPage : ContentPage
 	{
+		private object LoadExerciseTemplate () => new dn { root = this, parentValues = new object[] { this } }.LoadDataTemplate ();
+
 		private sealed partial class dn {
+			internal SecondSetupPage root;
+			internal object[] parentValues;
+
 			internal object LoadDataTemplate ()
 			{
 				var cell = new ViewCell ();

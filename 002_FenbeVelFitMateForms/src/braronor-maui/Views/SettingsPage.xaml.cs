@@ -19,7 +19,7 @@ using Xamarin.Forms.Xaml;
 namespace FenbeVel.FitMate.Forms.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SettingsPage
+    public partial class SettingsPage : NoStatusBarPage
     {
         private readonly IPlatformSpecificService platformService;
         private readonly IPurchaseService purchaseService;

@@ -18,7 +18,8 @@ namespace FenbeVel.FitMate.Forms.Views
     {
         private async Task Save()
         {
-            if (!ExerciseList.ItemsSource.OfType<ISupportCanDelete>().Any())
+            var context = BindingContext as WorkoutEditViewModel;
+            if (!context.HasWarmupTime && context.NumOfExercises == 0)
             {
                 await DisplayAlert(
                     AppResources.Error,
@@ -36,7 +37,6 @@ namespace FenbeVel.FitMate.Forms.Views
                 return;
             }
 
-            var context = BindingContext as WorkoutEditViewModel;
             await context.CommitChange();
             context.ResetIsDirty();
             Device.BeginInvokeOnMainThread(() =>

@@ -225,38 +225,7 @@ namespace FenbeVel.FitMate.Forms.Views {
                 return;
             }
 
-            Task.Run(async () => {
-                try {
-                    var response = await awsService.ResendVerification(context.EmailAddress);
-                    Device.BeginInvokeOnMainThread(() => {
-                        context.IsLoading = false;
-                        if (response.HttpStatusCode == HttpStatusCode.OK) {
-                            UserVerification();
-                        }
-                        else {
-                            context.VerificationError = AppResources.RequestFailedHttpCode + response.HttpStatusCode.ToString();
-
-                            LogUtil.LogEvent("FailResendVerificationCode", response.ResponseMetadata.Metadata, crashlyticsOnly: true);
-                        }
-                    });
-                }
-                catch (UserNotFoundException) {
-                    Device.BeginInvokeOnMainThread(() => {
-                        context.VerificationError = AppResources.UserWasNotFound;
-                    });
-                }
-                catch (Exception ex) {
-                    Device.BeginInvokeOnMainThread(() => {
-                        context.VerificationError = AppResources.ErrorOccurredTryAgainLater + ": " + ex.Message;
-                    });
-
-                    LogUtil.LogException("FailResendVerificationCode2", ex);
-                }
-
-                Device.BeginInvokeOnMainThread(() => {
-                    context.IsLoading = false;
-                });
-            });
+            Task.Run(ResendAction);
         }
 
         void ClearCodeEntries() {
