@@ -1,0 +1,7 @@
+namespace FenbeVel.BaseFormsLibrary.Services
+{
+    public interface IFirebaseService
+    {
+        void LogEvent(string eventName);
+    }
+}

@@ -1,0 +1,8 @@
+namespace FenbeVel.FitMate.Forms.ViewModels
+{
+    public enum MainDisplayMode
+    {
+        Main = 0,
+        WorkoutSettings = 1
+    }
+}
