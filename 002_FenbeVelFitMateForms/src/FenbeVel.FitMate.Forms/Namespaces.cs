@@ -2,3 +2,7 @@
 namespace FenbeVel.FitMate.Forms.Interfaces
 {
 }
+
+namespace FenbeVel.FitMate.Forms.Services.Repository
+{
+}

@@ -21,6 +21,7 @@ namespace FenbeVel.FitMate.Forms.Repositories
         Task UpdateExercises(IEnumerable<ShadowExercise> input);
         Task UpdateExerciseHistories(IEnumerable<ShadowExerciseHistory> input);
         Task UpdateWorkouts(IEnumerable<ShadowWorkout> input);
+        Task UpdateWorkouts(ShadowWorkout input) => UpdateWorkouts(new[] { input });
         Task UpdateWorkoutHistories(IEnumerable<ShadowWorkoutHistory> input);
         Task ClearShadows();
         Task<List<ShadowWorkout>> GetWorkoutsByMinLastModified(long lastModified);

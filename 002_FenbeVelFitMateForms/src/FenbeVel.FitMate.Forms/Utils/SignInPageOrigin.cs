@@ -2,6 +2,6 @@ namespace FenbeVel.FitMate.Forms.Utils
 {
     public enum SignInPageOrigin
     {
-        Restoration, Settings, Highscore, Home
+        Restoration, Settings, Highscore, Home, MainPage
     }
 }

@@ -2,6 +2,6 @@ namespace FenbeVel.FitMate.Forms.Utils
 {
     public enum WorkoutSetupPageOrigin
     {
-        FirstRun, Main, WorkoutSelection, WorkoutSelectionAfterDeletion
+        FirstRun, Main, WorkoutSelection, WorkoutSelectionAfterDeletion, Migration_1
     }
 }

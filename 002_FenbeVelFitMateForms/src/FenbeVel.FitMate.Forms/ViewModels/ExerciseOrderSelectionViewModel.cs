@@ -1,5 +1,6 @@
 using Syncfusion.SfPicker.XForms;
 
+using FenbeVel.BaseFormsLibrary.Utils;
 using FenbeVel.FitMate.Forms.Models;
 using FenbeVel.FitMate.Forms.Services;
 using FenbeVel.FitMate.Forms.Utils;

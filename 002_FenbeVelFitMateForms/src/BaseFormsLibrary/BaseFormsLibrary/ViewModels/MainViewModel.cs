@@ -842,7 +842,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                         return AppResources.CompleteCap;
                     }
                     StringBuilder sbNextExerciseText = new StringBuilder();
-                    int nextExerciseIndex = workout.ExerciseOrder == ExerciseOrder.Circuit
+                    int nextExerciseIndex = workout.ExerciseOrder == ExerciseTrainingOrder.Circuit
                         ? (workout.CurrentExerciseIndex.Value + 1) % workout.Exercises.Count
                         : (workout.CurrentWorkoutSet == workout.NumOfWorkoutSets ? workout.CurrentExerciseIndex.Value + 1 : workout.CurrentExerciseIndex.Value);
                     if (nextExerciseIndex != workout.CurrentExerciseIndex)
@@ -850,7 +850,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                         sbNextExerciseText.Append(workout.Exercises[nextExerciseIndex].ExerciseName);
                     }
                     var setNextText = sbNextExerciseText.Length == 0 ? AppResources.SetCap : $", {AppResources.SetNoCap}";
-                    if (workout.ExerciseOrder == ExerciseOrder.Circuit)
+                    if (workout.ExerciseOrder == ExerciseTrainingOrder.Circuit)
                     {
                         if (nextExerciseIndex <= workout.CurrentExerciseIndex)
                         {
