@@ -68,6 +68,18 @@ namespace FenbeVel.FitMate.Forms.Resources {
             }
         }
         
+        internal static string AddOneExerciseError {
+            get {
+                return ResourceManager.GetString("AddOneExerciseError", resourceCulture);
+            }
+        }
+        
+        internal static string AddWorkoutNameBeforeSaveError {
+            get {
+                return ResourceManager.GetString("AddWorkoutNameBeforeSaveError", resourceCulture);
+            }
+        }
+        
         internal static string AllNoteEditingAvail {
             get {
                 return ResourceManager.GetString("AllNoteEditingAvail", resourceCulture);
@@ -614,6 +626,12 @@ namespace FenbeVel.FitMate.Forms.Resources {
             }
         }
         
+        internal static string FailToAccessDatabase {
+            get {
+                return ResourceManager.GetString("FailToAccessDatabase", resourceCulture);
+            }
+        }
+        
         internal static string Feedback {
             get {
                 return ResourceManager.GetString("Feedback", resourceCulture);
@@ -749,6 +767,12 @@ namespace FenbeVel.FitMate.Forms.Resources {
         internal static string IAPPremiumNotFound {
             get {
                 return ResourceManager.GetString("IAPPremiumNotFound", resourceCulture);
+            }
+        }
+        
+        internal static string IGotYa {
+            get {
+                return ResourceManager.GetString("IGotYa", resourceCulture);
             }
         }
         
@@ -938,6 +962,18 @@ namespace FenbeVel.FitMate.Forms.Resources {
             }
         }
         
+        internal static string NoExercisesInMessage {
+            get {
+                return ResourceManager.GetString("NoExercisesInMessage", resourceCulture);
+            }
+        }
+        
+        internal static string NoExercisesInTitle {
+            get {
+                return ResourceManager.GetString("NoExercisesInTitle", resourceCulture);
+            }
+        }
+        
         internal static string NoInternet {
             get {
                 return ResourceManager.GetString("NoInternet", resourceCulture);
@@ -1040,6 +1076,18 @@ namespace FenbeVel.FitMate.Forms.Resources {
             }
         }
         
+        internal static string NoWorkoutNameMessage {
+            get {
+                return ResourceManager.GetString("NoWorkoutNameMessage", resourceCulture);
+            }
+        }
+        
+        internal static string NoWorkoutNameTitle {
+            get {
+                return ResourceManager.GetString("NoWorkoutNameTitle", resourceCulture);
+            }
+        }
+        
         internal static string NumOfWorkoutSets {
             get {
                 return ResourceManager.GetString("NumOfWorkoutSets", resourceCulture);
@@ -1061,6 +1109,12 @@ namespace FenbeVel.FitMate.Forms.Resources {
         internal static string Ongoing {
             get {
                 return ResourceManager.GetString("Ongoing", resourceCulture);
+            }
+        }
+        
+        internal static string Oops {
+            get {
+                return ResourceManager.GetString("Oops", resourceCulture);
             }
         }
         
@@ -1589,6 +1643,12 @@ namespace FenbeVel.FitMate.Forms.Resources {
         internal static string UploadToStrava {
             get {
                 return ResourceManager.GetString("UploadToStrava", resourceCulture);
+            }
+        }
+        
+        internal static string UserWasNotFound {
+            get {
+                return ResourceManager.GetString("UserWasNotFound", resourceCulture);
             }
         }
         
