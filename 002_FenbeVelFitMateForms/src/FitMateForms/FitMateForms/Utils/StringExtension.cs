@@ -8,7 +8,7 @@ namespace FenbeVel.FitMate.Forms.Utils
             @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$",
             RegexOptions.CultureInvariant);
 
-        public static bool IsValidEmail(string email)
+        public static bool IsValidEmail(this string email)
         {
             if (string.IsNullOrWhiteSpace(email)) return false;
 
