@@ -111,13 +111,13 @@ namespace FenbeVel.FitMate.Forms.Views
             if (!context.HasWarmupTime && context.NumOfExercises == 0)
             {
                 Device.BeginInvokeOnMainThread(async () =>
-                    await DisplayAlert(AppResources.Error, AppResources.WorkoutWithoutWarmupNeedAtLeastOne,
+                    await DisplayAlert(AppResources.NoExercisesInTitle, AppResources.NoExercisesInMessage,
                         AppResources.OK));
             }
             else if (string.IsNullOrWhiteSpace(context.NewWorkoutName))
             {
                 Device.BeginInvokeOnMainThread(async () =>
-                    await DisplayAlert(AppResources.Error, AppResources.WorkoutNameCantBeEmpty,
+                    await DisplayAlert(AppResources.NoWorkoutNameTitle, AppResources.NoWorkoutNameMessage,
                         AppResources.OK));
             }
             else
