@@ -7,7 +7,6 @@ using FenbeVel.FitMate.Forms.Resources;
 using FenbeVel.FitMate.Forms.Services;
 using FenbeVel.FitMate.Forms.Utils;
 using FenbeVel.FitMate.Forms.ViewModels;
-using FenbeVel.FitMate.Forms.Views.TrackView;
 using Microsoft.AppCenter.Analytics;
 using Syncfusion.XForms.TabView;
 using Xamarin.Forms;

@@ -1,8 +1,5 @@
 using Syncfusion.SfListView.XForms;
 using FenbeVel.FitMate.Forms.ViewModels;
-using FenbeVel.FitMate.Forms.Controls;
-using FenbeVel.FitMate.Forms.Database;
-using FenbeVel.FitMate.Forms.Gateway;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using FenbeVel.FitMate.Forms.Resources;
-using FenbeVel.FitMate.Forms.Views.Page;
 using System;
 using System.Threading.Tasks;
 using FenbeVel.FitMate.Forms.Models;

@@ -1,4 +1,3 @@
-using FenbeVel.FitMate.Forms.Controls;
 using FenbeVel.FitMate.Forms.ViewModels;
 using Syncfusion.DataSource;
 using System;
