@@ -119,6 +119,13 @@ namespace Xamarin.Forms
                 subscriptions.RemoveAll(s => s.Subscriber == subscriber && s.Message == message && s.SenderType == typeof(TSender));
         }
 
+        // A new start of the app in the same process (the device runner's next phone) begins with no subscribers.
+        public static void ClearSubscriptions()
+        {
+            lock (subscriptions)
+                subscriptions.Clear();
+        }
+
         public static void Send<TSender>(TSender sender, string message) where TSender : class
         {
             List<Subscription> targets;
