@@ -31,7 +31,15 @@ namespace FitMate.Device
                 }
             }
             var phone = new Phone();
-            Console.Write(phone.Start(data, versionCode, versionName));
+            try
+            {
+                Console.Write(phone.Start(data, versionCode, versionName));
+            }
+            catch (InvalidOperationException ex)
+            {
+                Console.Error.WriteLine(ex.Message);
+                return 1;
+            }
             string line;
             while (!phone.Ended && (line = Console.ReadLine()) != null)
             {
