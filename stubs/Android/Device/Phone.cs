@@ -25,6 +25,7 @@ namespace FitMate.Device
     {
         static readonly BlockingCollection<Action> mainThread = new BlockingCollection<Action>();
         static Phone current;
+        static Type mainActivity;
         Activity activity;
         bool onScreen;
 
@@ -50,14 +51,15 @@ namespace FitMate.Device
             {
                 current?.Quit();
                 current = this;
+                Ended = false;
                 dataFolder = Path.GetFullPath(dataFolder ?? Path.Combine(Path.GetTempPath(), "fitmate-" + Guid.NewGuid().ToString("N")));
                 Directory.CreateDirectory(Path.Combine(dataFolder, "Documents"));
                 Environment.SetEnvironmentVariable("HOME", dataFolder);
                 PackageManager.Installed = new PackageInfo { PackageName = PackageManager.Installed.PackageName, VersionCode = versionCode, VersionName = versionName };
-                Xamarin.Forms.Device.PumpMainThread();
+                Pump();
                 MessagingCenter.ClearSubscriptions();
                 FormsApplication.Current = null;
-                var type = FindMainActivity() ?? throw new InvalidOperationException("No activity with [Activity(MainLauncher = true)] next to the runner");
+                var type = mainActivity ??= FindMainActivity() ?? throw new InvalidOperationException("No activity with [Activity(MainLauncher = true)] next to the runner");
                 Call(() => activity = (Activity)Activator.CreateInstance(type));
                 if (activity != null)
                 {
