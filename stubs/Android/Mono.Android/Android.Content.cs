@@ -103,6 +103,8 @@ namespace Android.Content
 
         public Intent SetFlags(ActivityFlags flags) => this;
 
+        public Intent AddFlags(ActivityFlags flags) => this;
+
         public Intent PutExtra(string name, int value) => Put(name, value);
 
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
@@ -163,6 +165,9 @@ namespace Android.Content.PM
         public static PackageInfo Installed { get; set; } = new PackageInfo { PackageName = "com.fenbevel.fitmate", VersionName = "1.0", VersionCode = 1 };
 
         public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => Installed;
+
+        // No other app is installed on this device.
+        public virtual Intent GetLaunchIntentForPackage(string packageName) => null;
     }
 
     [Flags]

@@ -43,6 +43,8 @@ namespace FenbeVel.FitMate.Forms.Droid
             DependencyService.Register<IWearService, WearService>();
             DependencyService.Register<IEmailService, EmailService>();
             DependencyService.Register<IAWSService, AWSService>();
+            DependencyService.Register<IStravaService, StravaService>();
+            DependencyService.Register<IPurchaseService, PurchaseService>();
             DependencyService.Register<IFirebaseService, FirebaseService>();
 
             LoadApplication(new App());
