@@ -300,7 +300,7 @@ namespace FenbeVel.FitMate.Forms.Views
             if (!vm.IsPremium)
             {
                 Navigation.PushModalAsync(new NavigationPage(new PurchasePage(AppResources.PremiumOnly,
-                        AppResources.ThankYouForTryingOut2, modal: true))
+                        AppResources.ThankYouForTryingOut2, closeVisible: true))
                 {
                     BarBackgroundColor = FormsConstants.Primary,
                     BarTextColor = Color.White

@@ -170,7 +170,7 @@ namespace FenbeVel.FitMate.Forms.Views
         private void Dup_OnClicked(object sender, EventArgs e)
         {
             MainViewModel context = (MainViewModel) BindingContext;
-            Task.Run(async delegate { await context.DuplicateCurrentWorkout(); });
+            OtherWorkoutSelect_OnClicked(sender, e);
             
             LogUtil.LogEvent("CopyExisting");
         }

@@ -145,7 +145,7 @@ namespace FenbeVel.FitMate.Forms.Views
 
         private void SignIn_OnClicked(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new SignInPage(SignInPageOrigin.Settings));
+            Navigation.PushAsync(new SignInPage(SignInPageOrigin.Settings, false));
         }
 
         private void Sync_OnClicked(object sender, EventArgs e)
@@ -162,7 +162,7 @@ namespace FenbeVel.FitMate.Forms.Views
                 {
                     Device.BeginInvokeOnMainThread(showError ??= new Action(() =>
                         Navigation.PushAsync(new SignInPage(SignInPageOrigin.Settings,
-                            AppResources.YourSessionExpired))));
+                            AppResources.YourSessionExpired, false))));
                 }
                 catch (Exception ex)
                 {
