@@ -45,6 +45,7 @@ namespace FenbeVel.FitMate.Forms.Droid
             DependencyService.Register<IAWSService, AWSService>();
             DependencyService.Register<IStravaService, StravaService>();
             DependencyService.Register<IPurchaseService, PurchaseService>();
+            DependencyService.Register<ISpotifyService, SpotifyService>();
             DependencyService.Register<IFirebaseService, FirebaseService>();
 
             LoadApplication(new App());
