@@ -11,7 +11,7 @@ namespace FitMate.Tests
             var screen = phone.Start(Phone.NewDataFolder());
             Assert.Contains("(NewUserWelcomePage)", screen);
 
-            screen = phone.Run("tap OK");
+            screen = phone.Run("tap ok");
 
             Assert.Contains("(RestorationPage)", screen);
             Assert.Empty(phone.Errors);

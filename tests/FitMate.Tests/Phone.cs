@@ -12,8 +12,10 @@ namespace FitMate.Tests
     // Environment.SpecialFolder.Personal is the data folder's Documents here, as .NET finds it under HOME.
     public static class Phone
     {
+        // the app reads the server's address once, so every test points it at the test's server first
         public static string NewDataFolder()
         {
+            _ = Server.Url;
             var folder = Path.Combine(Path.GetTempPath(), "fitmate-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "Documents"));
             return folder;

@@ -33,7 +33,6 @@ namespace FitMate.Tests
         [Fact]
         public async Task SignUpVerifyAndSignIn()
         {
-            _ = Server.Url;
             Phone.StartDataLayer(Phone.NewDataFolder());
             var email = await NewAccount();
 
@@ -48,7 +47,6 @@ namespace FitMate.Tests
         [Fact]
         public async Task AccountErrorsReachTheApp()
         {
-            _ = Server.Url;
             Phone.StartDataLayer(Phone.NewDataFolder());
             var aws = DependencyService.Get<IAWSService>();
             var email = Server.NewEmail();
@@ -64,7 +62,6 @@ namespace FitMate.Tests
         [Fact]
         public async Task SyncedWorkoutsAndHistoryAreRestoredOnANewInstall()
         {
-            _ = Server.Url;
             var first = Phone.NewDataFolder();
             Phone.StartDataLayer(first);
             var email = await NewAccount();
@@ -121,7 +118,6 @@ namespace FitMate.Tests
         [Fact]
         public async Task RefusedPremiumReceiptIsCleared()
         {
-            _ = Server.Url;
             var folder = Phone.NewDataFolder();
             Phone.StartDataLayer(folder);
             var email = await NewAccount();
