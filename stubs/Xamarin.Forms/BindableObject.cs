@@ -113,9 +113,9 @@ namespace Xamarin.Forms
         {
             value = Xaml.ValueConverter.Convert(value, property.ReturnType);
             var old = GetValue(property);
-            if (Equals(old, value) && values.ContainsKey(property))
-                return;
             values[property] = value;
+            if (Equals(old, value))
+                return;
             property.PropertyChanged?.Invoke(this, old, value);
             OnPropertyChanged(property.PropertyName);
             if (bindings.TryGetValue(property, out var binding))

@@ -303,7 +303,7 @@ namespace Xamarin.Forms
     public class Picker : View
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IList), typeof(Picker),
-            propertyChanged: (b, o, n) => ((Picker)b).ItemChanged());
+            propertyChanged: (b, o, n) => ((Picker)b).ItemsChanged());
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Picker)b).IndexChanged());
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(Picker), null, BindingMode.TwoWay,
@@ -327,13 +327,27 @@ namespace Xamarin.Forms
             set => SetValue(SelectedItemProperty, value);
         }
 
+        // until its items come, a picker keeps the selection it was given, by item or by index
+        void ItemsChanged()
+        {
+            if (SelectedItem != null)
+                ItemChanged();
+            else
+                IndexChanged();
+        }
+
         void IndexChanged()
         {
             var items = ItemsSource;
-            SetValueCore(SelectedItemProperty, items != null && SelectedIndex >= 0 && SelectedIndex < items.Count ? items[SelectedIndex] : null);
+            if (items != null)
+                SetValueCore(SelectedItemProperty, SelectedIndex >= 0 && SelectedIndex < items.Count ? items[SelectedIndex] : null);
         }
 
-        void ItemChanged() => SetValueCore(SelectedIndexProperty, ItemsSource?.IndexOf(SelectedItem) ?? -1);
+        void ItemChanged()
+        {
+            if (ItemsSource != null)
+                SetValueCore(SelectedIndexProperty, ItemsSource.IndexOf(SelectedItem));
+        }
     }
 
     public class ActivityIndicator : View
