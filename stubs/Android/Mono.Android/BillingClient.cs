@@ -1,6 +1,7 @@
 // Stand-in for Android.BillingClient.Api (Xamarin.Android.Google.BillingClient, Play Billing): the store always
 // answers unpaid. The account owns no purchase; a product asked for is listed as the store lists it; a purchase flow
-// ends cancelled by the user (or "already owned"). Only a test's own call to BillingClient.AddPurchase puts a purchase in.
+// ends cancelled by the user (or "already owned"). Only a test's own call to BillingClient.AddPurchase puts a purchase in,
+// into the account of the phone running now (each data folder is a phone with its own account).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -143,7 +144,7 @@ namespace Android.BillingClient.Api
 
     public class BillingClient : Java.Lang.Object
     {
-        static readonly List<Purchase> owned = new List<Purchase>();
+        static readonly Dictionary<string, List<Purchase>> accounts = new Dictionary<string, List<Purchase>>();
         static readonly HashSet<IPurchasesUpdatedListener> listeners = new HashSet<IPurchasesUpdatedListener>();
         IPurchasesUpdatedListener listener;
 
@@ -182,8 +183,8 @@ namespace Android.BillingClient.Api
                 PurchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
                 PurchaseState = PurchaseState.Purchased
             };
-            lock (owned)
-                owned.Add(purchase);
+            lock (accounts)
+                Account().Add(purchase);
             foreach (var l in Listeners())
                 Looper.Post(() => l.OnPurchasesUpdated(new BillingResult(BillingResponseCode.Ok), new List<Purchase> { purchase }));
             return purchase;
@@ -233,8 +234,16 @@ namespace Android.BillingClient.Api
 
         static List<Purchase> Owned()
         {
-            lock (owned)
-                return owned.ToList();
+            lock (accounts)
+                return Account().ToList();
+        }
+
+        static List<Purchase> Account()
+        {
+            var phone = Environment.GetEnvironmentVariable("HOME") ?? "";
+            if (!accounts.TryGetValue(phone, out var purchases))
+                accounts[phone] = purchases = new List<Purchase>();
+            return purchases;
         }
 
         static List<IPurchasesUpdatedListener> Listeners()
