@@ -197,7 +197,6 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             iterator.MoveNext();
             try
             {
-                var hasCurrentWeekValue = CurrentWeek != null;
                 int calendarIndex = 0;
                 foreach (var week in Weeks)
                 {
@@ -220,13 +219,13 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                         }
                         if (CurrentWeek == null)
                         {
-                            if (maxEndOfDayLocal.Date == DateTime.UtcNow.Date)
+                            if (maxEndOfDayLocal.AddDays(-1).ToLocalTime().Date == DateTime.Today)
                                 CurrentWeek = week;
                         }
                     }
                     calendarIndex++;
                 }
-                if (hasCurrentWeekValue)
+                if (CurrentWeek != null)
                 {
                     LoadWorkoutHistoryForWeek();
                 }
