@@ -142,6 +142,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                             // ENABLE WORKOUT WARMUP
                             eachWorkout.HasWarmupTime = true;
                             eachWorkout.WarmupMin2 = 1;
+                            eachWorkout.TotalWarmupSec = 60;
                             changed = true;
                         }
                     }

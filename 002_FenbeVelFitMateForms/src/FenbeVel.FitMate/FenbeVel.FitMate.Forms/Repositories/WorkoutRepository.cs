@@ -13,7 +13,7 @@ namespace FenbeVel.FitMate.Forms.Repositories
 		const string EXERCISE_IS_CURRENTLY_REST = "UPDATE Exercise SET IsCurrentlyRest = ?, LastModifiedUTC = ? WHERE ExerciseId = ?";
 		const string DELETE_EXERCISES = "DELETE FROM Exercise WHERE _GroupId = ?";
 		const string UPGRADE_V1 = "UPDATE Workout SET ColorCode = ?, GlobalId = ? WHERE GroupId = ?";
-		const string UPGRADE_V2 = "UPDATE Workout SET GroupName = ?, HasWarmupTime = ?, Min2 = ? WHERE GroupId = ?";
+		const string UPGRADE_V2 = "UPDATE Workout SET GroupName = ?, HasWarmupTime = ?, WarmupMin2 = ?, TotalWarmupSec = ? WHERE GroupId = ?";
 		const string UPGRADE_V3 = "UPDATE Workout SET LastModifiedUTC = ?, EstimateTotalWorkoutSec = ? WHERE GroupId = ?";
 		const string UPGRADE_V4 ="UPDATE Workout SET AutoMoveNext = 1, LastModifiedUTC = ?";
 		const string UPDATE_BY_GLOBAL_ID = "UPDATE Workout SET GroupName = ?, HasWarmupTime = ?, WarmupHour = ?, WarmupMin1 = ?, WarmupMin2 = ?, WarmupSec1 = ?, WarmupSec2 = ?, TotalWarmupSec = ?, NumOfWorkoutSets = ?, ColorCode = ?, ExerciseOrder = ?, EstimateTotalWorkoutSec = ?, WarmupNote = ?, AutoMoveNext = ?, LastModifiedUTC = ?, WarmupAnnouncement = ? WHERE GlobalId = ?";
@@ -117,7 +117,7 @@ namespace FenbeVel.FitMate.Forms.Repositories
 		}
 		public async Task UpgradeToV2(Workout workout)
 		{
-			await sqlService.ExecuteAsync(UPGRADE_V2, workout.GroupName, workout.HasWarmupTime, workout.Min2, workout.GroupId);
+			await sqlService.ExecuteAsync(UPGRADE_V2, workout.GroupName, workout.HasWarmupTime, workout.WarmupMin2, workout.TotalWarmupSec, workout.GroupId);
 		}
 		public async Task UpgradeToV3(Workout workout)
 		{
