@@ -26,6 +26,9 @@ namespace FitMate.Tests
             Assert.Contains("2:30 min warm-up, 2 exercises", phone.Run("tap plusxs"));
             phone.Run("tap " + SecondSetupViewModel.GenerateWorkoutName());
             Assert.Contains("Stretch\n1 min warm-up, no exercise", phone.Run("tap plusxs").Replace("\r", ""));
+            phone.Run("quit");
+            Phone.StartDataLayer(folder);
+            Assert.Equal(4, (await DependencyService.Get<ISettingsRepository>().GetAsync()).DatabaseVersion);
             Assert.Empty(phone.Errors);
         }
 

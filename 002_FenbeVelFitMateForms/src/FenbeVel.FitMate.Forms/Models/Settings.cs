@@ -23,20 +23,21 @@ namespace FenbeVel.FitMate.Forms.Models
             values = rows.ToDictionary(r => r.Key, r => r.Value);
         }
 
+        // a save takes the rows it writes, so that two saves at once (the app's start and a page's) do not insert the
+        // same row twice, and a value changed during a save stays pending for the next one
         public Dictionary<string, string> GetPendingRowsCopy()
         {
             lock (pendingRows)
             {
-                return new Dictionary<string, string>(pendingRows);
+                var copy = new Dictionary<string, string>(pendingRows);
+                pendingRows.Clear();
+                return copy;
             }
         }
 
+        // the rows were taken by GetPendingRowsCopy
         public void ClearPendingRow()
         {
-            lock (pendingRows)
-            {
-                pendingRows.Clear();
-            }
         }
 
         private string Get([CallerMemberName] string key = null) => values.TryGetValue(key, out var value) ? value : null;
