@@ -2,8 +2,8 @@
 // activity, prints the screen, then reads one command a line from standard input and prints the screen after each:
 //   dotnet run --project stubs/Android/Device -- [--data <folder>] [--version-code N] [--version-name X]
 // --data is the app's private storage (a new folder is a new install; default: a new temporary folder).
-// Commands: tap <x:Name or text>, type <x:Name or placeholder> <text>, pick <x:Name> <item>, toggle <x:Name>,
-// answer <button>, prompt <text>, back, wait <seconds>, sleep, resume, quit.
+// Commands: tap <x:Name or text> [n: the n-th of that name], type <x:Name or placeholder> <text>, pick <x:Name> <item>,
+// toggle <x:Name>, answer <button>, prompt <text>, back, wait <seconds>, sleep, resume, quit.
 using System;
 
 namespace FitMate.Device

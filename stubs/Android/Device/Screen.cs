@@ -75,18 +75,21 @@ namespace FitMate.Device
         {
             if (target.StartsWith("[") && target.EndsWith("]"))
                 target = target.Substring(1, target.Length - 2);
-            foreach (var (element, enabled) in Reachable)
-            {
-                var tap = Keys(element).Contains(target) ? TapAction(element) : null;
-                if (tap == null)
-                    continue;
-                if (!enabled)
-                    return $"\"{target}\" is disabled.";
-                call(tap);
-                return null;
-            }
-            return $"Nothing to tap: \"{target}\".";
+            var found = Taps(target);
+            // "name n": the n-th element of that name, e.g. a button repeated in each row of a list
+            var space = target.LastIndexOf(' ');
+            if (found.Count == 0 && space > 0 && int.TryParse(target.Substring(space + 1), out var n) && n >= 1)
+                found = Taps(target.Substring(0, space)).Skip(n - 1).ToList();
+            if (found.Count == 0)
+                return $"Nothing to tap: \"{target}\".";
+            if (!found[0].Enabled)
+                return $"\"{target}\" is disabled.";
+            call(found[0].Tap);
+            return null;
         }
+
+        List<(Action Tap, bool Enabled)> Taps(string name) => Reachable.Where(e => Keys(e.Element).Contains(name))
+            .Select(e => (Tap: TapAction(e.Element), e.Enabled)).Where(t => t.Tap != null).ToList();
 
         public string Type(string command, Action<Action> call)
         {

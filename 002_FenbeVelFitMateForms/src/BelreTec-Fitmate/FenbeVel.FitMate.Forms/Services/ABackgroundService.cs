@@ -547,6 +547,7 @@ namespace FenbeVel.FitMate.Forms.Services
 		{
 			// Reset running
 			this.clockService.GetCurrentWorkout().IsWorkoutRunEnd = false;
+			if (clockService.GetIsRunning()) Stop(true);
 			if (runningWatchTask != null && !runningWatchTask.IsCanceled && !runningWatchTask.IsCompleted)
 			{
 				await runningWatchTask;
