@@ -1,0 +1,95 @@
+using FenbeVel.FitMate.Forms.Models;
+using FenbeVel.FitMate.Forms.Repositories;
+using Xamarin.Forms;
+using Xunit;
+
+namespace FitMate.Tests
+{
+    public class CreateWorkoutTests
+    {
+        [Fact]
+        public async Task FirstWorkoutIsSavedWithItsExercisesAndShownOnMainPage()
+        {
+            var folder = Phone.NewDataFolder();
+            var phone = new FitMate.Device.Phone();
+            phone.Start(folder);
+            phone.Run("tap ok");
+            phone.Run("tap Create your first workout");
+            phone.Run("type NameInput Legs");
+            phone.Run("toggle HasWarmupTimeSwitch");
+            phone.Run("tap WarmupTimeButton");
+            phone.Run("tap ok");
+            phone.Run("pick NumOfWorkoutSetsPicker 3");
+            phone.Run("tap ExerciseOrderButton");
+            phone.Run("tap Station");
+            phone.Run("tap addsmall");
+            phone.Run("type NameInput Squats");
+            phone.Run("tap SetTimeButton");
+            phone.Run("pick DurationPicker 00 40");
+            phone.Run("tap ok");
+            phone.Run("tap RestTimeButton");
+            phone.Run("pick DurationPicker 00 20");
+            phone.Run("tap ok");
+            phone.Run("tap ok");
+            phone.Run("tap addsmall");
+            phone.Run("type NameInput Lunges");
+            phone.Run("toggle HasQuantityGoalSwitch");
+            phone.Run("type QuantityGoalEntry 15");
+            Assert.Contains("Lunges", phone.Run("tap ok"));
+
+            var screen = phone.Run("tap ok");
+
+            Assert.Contains("(MainPage)", screen);
+            Assert.Contains("Legs", screen);
+            phone.Run("quit");
+            Assert.Empty(phone.Errors);
+            Phone.StartDataLayer(folder);
+            var settings = await DependencyService.Get<ISettingsRepository>().GetAsync();
+            var stored = await DependencyService.Get<IWorkoutRepository>().GetGroup(settings.CurrentGroupId.Value);
+            Assert.Equal("Legs", stored.GroupName);
+            Assert.True(stored.HasWarmupTime);
+            Assert.Equal(60, stored.TotalWarmupSec);
+            Assert.Equal(3, stored.NumOfWorkoutSets);
+            Assert.Equal(ExerciseTrainingOrder.Station, stored.ExerciseOrder);
+            Assert.Equal(new[] { "Squats", "Lunges" }, stored.Exercises.Select(e => e.ExerciseName));
+            Assert.Equal((40, 20, ExerciseType.TimeBased), (stored.Exercises[0].TotalSetSec, stored.Exercises[0].TotalRestSec, stored.Exercises[0].Type));
+            Assert.Equal((ExerciseType.QuantityBased, 15d), (stored.Exercises[1].Type, stored.Exercises[1].QuantityGoal));
+        }
+
+        [Fact]
+        public void SetupSaysWhatIsMissing()
+        {
+            var phone = new FitMate.Device.Phone();
+            phone.Start(Phone.NewDataFolder());
+            phone.Run("tap ok");
+            phone.Run("tap Create your first workout");
+
+            // a workout needs a warm-up or an exercise, and a name
+            Assert.Contains("Add a warm-up or at least one exercise to your workout.", phone.Run("tap ok"));
+            phone.Run("answer OK");
+            phone.Run("toggle HasWarmupTimeSwitch");
+            Assert.Contains("Please enter a name for your workout.", phone.Run("tap ok"));
+            phone.Run("answer OK");
+            // a time of 00:00 can't be taken
+            phone.Run("tap WarmupTimeButton");
+            Assert.Contains("[ok] (disabled)", phone.Run("pick DurationPicker 00 00"));
+            phone.Run("tap cancel");
+            // an exercise needs a name (asked for in the name edit) and a quantity goal above zero
+            phone.Run("tap addsmall");
+            Assert.Contains("Exercise name can't be empty.", phone.Run("tap ok"));
+            Assert.Contains("<NameEditInput:", phone.Run("answer OK"));
+            phone.Run("type NameEditInput Squats");
+            phone.Run("tap leftsecsmall");
+            phone.Run("toggle HasQuantityGoalSwitch");
+            Assert.Contains("Your exercise goal can't be zero.", phone.Run("tap ok"));
+            phone.Run("answer OK");
+            phone.Run("type QuantityGoalEntry 15");
+
+            var screen = phone.Run("tap ok");
+
+            Assert.Contains("(SecondSetupPage)", screen);
+            Assert.Contains("Squats", screen);
+            Assert.Empty(phone.Errors);
+        }
+    }
+}
