@@ -17,8 +17,6 @@ namespace FitMate.Tests
             phone.Run("tap Create your first workout");
             phone.Run("type NameInput Legs");
             phone.Run("toggle HasWarmupTimeSwitch");
-            phone.Run("tap WarmupTimeButton");
-            phone.Run("tap ok");
             phone.Run("pick NumOfWorkoutSetsPicker 3");
             phone.Run("tap ExerciseOrderButton");
             phone.Run("tap Station");
@@ -48,6 +46,7 @@ namespace FitMate.Tests
             var stored = await DependencyService.Get<IWorkoutRepository>().GetGroup(settings.CurrentGroupId.Value);
             Assert.Equal("Legs", stored.GroupName);
             Assert.True(stored.HasWarmupTime);
+            // the warm-up time shown at first, 1:00
             Assert.Equal(60, stored.TotalWarmupSec);
             Assert.Equal(3, stored.NumOfWorkoutSets);
             Assert.Equal(ExerciseTrainingOrder.Station, stored.ExerciseOrder);

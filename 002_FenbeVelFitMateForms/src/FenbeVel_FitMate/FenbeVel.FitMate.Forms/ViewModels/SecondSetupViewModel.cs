@@ -34,7 +34,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
 
         public SecondSetupViewModel()
         {
-            newGroup = new Workout();
+            newGroup = new Workout { WarmupMin2 = warmupMin2, TotalWarmupSec = warmupMin2 * 60 };
 
             // Fill workout sets
             WorkoutSetCounts = new List<int>();
