@@ -246,26 +246,21 @@ namespace FitMate.Device
             }
         }
 
-        // Runs the main-thread queue until the app has been idle for a moment (nothing posted to the main thread, no
-        // background work item run or waiting), letting background work post back; an app that keeps working (a running
-        // clock) is shown after 1.5 s, and while the screen shows a running activity indicator it waits up to 10 s.
+        // Runs the main-thread queue until the app has been idle for a moment (nothing posted to the main thread and no
+        // background work item waiting), letting background work post back; an app that keeps working (a running clock)
+        // is shown after 1.5 s, and while the screen shows a running activity indicator it waits up to 10 s.
         void Settle()
         {
             var quiet = Stopwatch.StartNew();
             var total = Stopwatch.StartNew();
-            var completed = ThreadPool.CompletedWorkItemCount;
             while (true)
             {
                 var worked = Pump() > 0;
                 if (!worked)
                     Thread.Sleep(10);
-                if (worked || ThreadPool.PendingWorkItemCount > 0 || ThreadPool.CompletedWorkItemCount != completed)
-                {
-                    completed = ThreadPool.CompletedWorkItemCount;
+                if (worked || ThreadPool.PendingWorkItemCount > 0)
                     quiet.Restart();
-                }
-                var busy = new Screen().Busy;
-                if ((quiet.ElapsedMilliseconds >= 150 || total.ElapsedMilliseconds >= 1500) && (!busy || total.ElapsedMilliseconds >= 10000))
+                if ((quiet.ElapsedMilliseconds >= 400 || total.ElapsedMilliseconds >= 1500) && (!new Screen().Busy || total.ElapsedMilliseconds >= 10000))
                     return;
             }
         }
