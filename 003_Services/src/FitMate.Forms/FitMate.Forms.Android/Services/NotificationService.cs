@@ -412,7 +412,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
             var resultIntent = new Intent(AndroidApplication.Context, typeof(MainActivity));
             var resultPendingIntent = PendingIntent.GetActivity(AndroidApplication.Context, 0, resultIntent, PendingIntentFlags.CancelCurrent);
 
-            notificationObject = new Notification.Builder(AndroidApplication.Context)
+            var notificationObject = new Notification.Builder(AndroidApplication.Context)
                 .SetSmallIcon(AndroidResourc.Drawable.ic_notification)
                 .SetContentTitle(App.Translation.Translate("LetsWorkout"))
                 .SetContentText(App.Translation.Translate("ConsistencyIsKey"))
