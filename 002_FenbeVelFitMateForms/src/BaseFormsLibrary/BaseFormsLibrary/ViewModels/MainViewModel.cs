@@ -97,6 +97,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             OnPropertyChanged(nameof(IsQuantityEnabled));
             OnPropertyChanged(nameof(GoalIconImage));
             OnPropertyChanged(nameof(QuantityGoal));
+            OnPropertyChanged(nameof(CurrentQuantity));
             UpdateAllNoteProperties();
         }
 
