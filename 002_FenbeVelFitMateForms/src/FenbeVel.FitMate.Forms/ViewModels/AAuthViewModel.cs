@@ -1,6 +1,7 @@
 namespace FenbeVel.FitMate.Forms.ViewModels
 {
-    // the account pages: the e-mail address typed on one is remembered for the next (sign-up, verification, sign-in, reset)
+    // the account pages: the e-mail address typed on one is remembered for the next (sign-up, verification, sign-in, reset),
+    // else the signed-in account's
     public abstract class AAuthViewModel : AServiceViewModel
     {
         private string emailAddress;
@@ -14,7 +15,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
         {
             if (prefillEmailAddress)
             {
-                emailAddress = settingsRepo.Get().InMemorySignInEmailAddress;
+                emailAddress = settingsRepo.Get().InMemorySignInEmailAddress ?? settingsRepo.Get().SignInUser;
             }
         }
 

@@ -83,6 +83,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             await shadowRepo.ClearShadows();
             var settings = await settingsRepo.GetAsync();
             settings.ClearUserAccountAsync();
+            OnPropertyChanged(nameof(SignInUser));
             OnPropertyChanged(nameof(IsSignedOut));
             OnPropertyChanged(nameof(LastSyncString));
             OnPropertyChanged(nameof(IsSyncButtonEnabled));
