@@ -41,7 +41,7 @@ namespace FenbeVel.FitMate.Forms.Views
 
         void SignIn_OnClicked(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new SignInPage(SignInPageOrigin.Restoration, false));
+            Navigation.PushAsync(new SignInPage(SignInPageOrigin.MainPage, false));
         }
 
         void InternetRetry_OnClicked(object sender, EventArgs e)

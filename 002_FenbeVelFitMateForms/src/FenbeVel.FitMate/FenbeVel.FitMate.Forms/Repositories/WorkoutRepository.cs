@@ -102,6 +102,7 @@ namespace FenbeVel.FitMate.Forms.Repositories
 			await EnsureCorrectWorkoutExerciseOrderAndId(group);
 			group.LastModifiedUTC = nowTick;
 			await sqlService.UpdateAsync(group);
+			await sqlService.ExecuteAsync(UPDATE_SHADOW_WORKOUT, nowTick, group.GlobalId);
 		}
 		public async Task DeleteWorkout(int id)
 		{
