@@ -96,6 +96,26 @@ namespace FitMate.Tests
         }
 
         [Fact]
+        public async Task SyncsAgainAfterTheRunningWorkoutIsSaved()
+        {
+            Phone.StartDataLayer(Phone.NewDataFolder());
+            var email = await NewAccount(Server.NewEmail());
+            await DependencyService.Get<IAWSService>().SignIn(email, Password);
+            var workout = new Workout { GlobalId = Guid.NewGuid().ToString("N"), GroupName = "Legs", NumOfWorkoutSets = 1 };
+            await DependencyService.Get<IWorkoutRepository>().InsertGroup(workout);
+            var settings = DependencyService.Get<ISettingsRepository>().Get();
+            new BackgroundSyncWorker(Android.App.Application.Context, new AndroidX.Work.WorkerParameters()).DoWork();
+            var firstSync = settings.LastSyncUTC;
+
+            // as App.OnSleep saves the current workout
+            await DependencyService.Get<IWorkoutRepository>().UpdateGroupAndExercises(workout);
+            new BackgroundSyncWorker(Android.App.Application.Context, new AndroidX.Work.WorkerParameters()).DoWork();
+
+            Assert.NotNull(firstSync);
+            Assert.True(settings.LastSyncUTC > firstSync);
+        }
+
+        [Fact]
         public async Task HighscoreShowsTwoUsersInOrderWithTheirRanks()
         {
             var ahead = "x" + Server.NewEmail();
