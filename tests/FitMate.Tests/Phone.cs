@@ -16,6 +16,7 @@ namespace FitMate.Tests
         public static string NewDataFolder()
         {
             _ = Server.Url;
+            FitMate.Device.Phone.EndCurrent();
             var folder = Path.Combine(Path.GetTempPath(), "fitmate-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "Documents"));
             return folder;

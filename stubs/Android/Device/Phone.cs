@@ -199,8 +199,16 @@ namespace FitMate.Device
             }
             foreach (var popup in SfPopupLayout.Floating)
                 Call(popup.Dismiss);
+            Call(Android.Content.Context.DestroyServices);
             Settle();
         }
+
+        // Ends the phone that is running, if any, as its app's process ends.
+        public static void EndCurrent() => OnMainThread(() =>
+        {
+            current?.Quit();
+            return "";
+        });
 
         // Calls an activity lifecycle method (protected on Android: the system calls them).
         void Lifecycle(string name, params object[] arguments)

@@ -55,6 +55,14 @@ namespace Android.Content
             return new ComponentName();
         }
 
+        // The app's process ends: the services it started are destroyed with it.
+        public static void DestroyServices()
+        {
+            foreach (var service in runningServices.Values.ToList())
+                service.OnDestroy();
+            runningServices.Clear();
+        }
+
         public virtual bool StopService(Intent name)
         {
             var running = runningServices.ContainsKey(name.ComponentType);
