@@ -6,29 +6,42 @@ namespace FitMate.Tests
     // the stand-in server, started once for the test run on a free loopback port; the app is pointed at it as the README says
     public static class Server
     {
-        static readonly Lazy<Process> process = new Lazy<Process>(Start);
-        static readonly List<string> output = new List<string>();
-        static string url;
+        static readonly Lazy<OtherServer> server = new Lazy<OtherServer>(Start);
 
-        public static string Url
+        public static string Url => server.Value.Url;
+
+        static OtherServer Start()
         {
-            get
-            {
-                _ = process.Value;
-                return url;
-            }
+            var started = new OtherServer("");
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => started.Dispose();
+            Environment.SetEnvironmentVariable("FITMATE_SERVER_URL", started.Url);
+            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL", started.Url + "/");
+            return started;
         }
 
-        static Process Start()
+        // the code the server "e-mailed" to the address last
+        public static string CodeFor(string email) => server.Value.CodeFor(email);
+
+        public static string NewEmail() => $"u{Guid.NewGuid():N}@example.com";
+    }
+
+    // a stand-in server process started with options of its own (a code lifetime, the latest app version); the run's
+    // server is one, and a test that needs the server otherwise starts another that ends with the test
+    public sealed class OtherServer : IDisposable
+    {
+        readonly Process process;
+        readonly List<string> output = new List<string>();
+
+        public string Url { get; }
+
+        public OtherServer(string options)
         {
             var baseDirectory = AppContext.BaseDirectory;
             var configuration = new DirectoryInfo(baseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
             var dll = Path.GetFullPath(Path.Combine(baseDirectory, "../../../../../stubs/Server/bin", configuration, "net10.0/FitMate.Server.dll"));
-            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:0") { RedirectStandardOutput = true, UseShellExecute = false };
-            var started = Process.Start(info);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => started.Kill();
+            process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:0 {options}") { RedirectStandardOutput = true, UseShellExecute = false });
             var listening = new TaskCompletionSource<string>();
-            started.OutputDataReceived += (s, e) =>
+            process.OutputDataReceived += (s, e) =>
             {
                 if (e.Data == null)
                     return;
@@ -38,17 +51,16 @@ namespace FitMate.Tests
                 if (match.Success)
                     listening.TrySetResult(match.Groups[1].Value);
             };
-            started.BeginOutputReadLine();
+            process.BeginOutputReadLine();
             if (!listening.Task.Wait(TimeSpan.FromSeconds(60)))
+            {
+                Dispose();
                 throw new TimeoutException("the server did not start");
-            url = listening.Task.Result;
-            Environment.SetEnvironmentVariable("FITMATE_SERVER_URL", url);
-            Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL", url + "/");
-            return started;
+            }
+            Url = listening.Task.Result;
         }
 
-        // the code the server "e-mailed" to the address last
-        public static string CodeFor(string email)
+        public string CodeFor(string email)
         {
             for (var i = 0; i < 100; i++)
             {
@@ -63,6 +75,10 @@ namespace FitMate.Tests
             throw new TimeoutException($"no code for {email}");
         }
 
-        public static string NewEmail() => $"u{Guid.NewGuid():N}@example.com";
+        public void Dispose()
+        {
+            process.Kill();
+            process.Dispose();
+        }
     }
 }
