@@ -56,6 +56,33 @@ namespace FitMate.Tests
         }
 
         [Fact]
+        public async Task ANewInstallStartedAgainKeepsItsDataWithoutTheUpgrade()
+        {
+            var folder = Phone.NewDataFolder();
+            var phone = new FitMate.Device.Phone();
+            phone.Start(folder);
+            foreach (var command in new[] { "tap ok", "tap Create your first workout", "type NameInput Legs", "tap addsmall", "type NameInput Squats", "tap ok", "tap ok", "tap StartStopButton", "wait 2", "tap StartStopButton", "tap MoveNextButton", "quit" })
+                phone.Run(command);
+
+            var before = await Stored(folder);
+            var screen = phone.Start(folder);
+            phone.Run("quit");
+
+            Assert.Contains("(MainPage)", screen);
+            Assert.Equal(before, await Stored(folder));
+            Assert.Empty(phone.Errors);
+        }
+
+        static async Task<string> Stored(string folder)
+        {
+            Phone.StartDataLayer(folder);
+            var workout = (await DependencyService.Get<IWorkoutRepository>().GetWorkoutsWithExercises()).Single();
+            var run = (await DependencyService.Get<IWorkoutHistoryRepository>().GetWorkoutHistoriesWithChildren()).Single();
+            var round = run.Rounds.Single();
+            return string.Join(" ", workout.GlobalId, workout.Exercises[0].GlobalId, workout.EstimateTotalWorkoutSec, workout.AutoMoveNext, run.GlobalId, round.GlobalId, round.SetGoalSec, round.RestGoalSec);
+        }
+
+        [Fact]
         public void SetupSaysWhatIsMissing()
         {
             var phone = new FitMate.Device.Phone();

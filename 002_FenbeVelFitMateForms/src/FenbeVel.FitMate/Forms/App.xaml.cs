@@ -73,6 +73,7 @@ namespace FenbeVel.FitMate.Forms
                 Task.Run(async () =>
                 {
                     settings.AnnounceFeature = true;
+                    settings.DatabaseVersion = Constants.CURRENT_DATABASE_VERSION;
                     settings.FirstUseTick = settings.FirstUseTick > 0 ? settings.FirstUseTick : DateTime.UtcNow.Ticks;
                     await settingRepo.SaveSettingsAsync();
                 });
