@@ -179,6 +179,23 @@ namespace FitMate.Tests
             Assert.All(run.Rounds, r => Assert.True(r.SetGoalReached));
         }
 
+        [Fact]
+        public async Task ARestAfterALongerSetRunsItsOwnLengthThenMovesOn()
+        {
+            var a = NewExercise("A", 0, 5, 1);
+            a.AutoMoveNextSet = a.AutoMoveNextRest = true;
+            var phone = await StartOn(NewWorkout(ExerciseTrainingOrder.Circuit, 1, a, NewExercise("B", 1, 60, 0, noRest: true)));
+            var workout = DependencyService.Get<IClockStateService>().GetCurrentWorkout();
+            phone.Run("tap StartStopButton");
+
+            RunUntil(phone, () => workout.CurrentExerciseIndex == 1);
+            phone.Run("tap StartStopButton");
+
+            Assert.Equal(1, workout.CurrentExerciseIndex);
+            var round = (await StoredRun()).Rounds.OrderBy(r => r.RoundHistoryId).First();
+            Assert.Equal(("05", "01"), (round.SetSec, round.RestSec));
+        }
+
         static Exercise NewQuantityExercise(int goal, int stepSec)
         {
             var exercise = NewExercise("Push-ups", 0, 60, 30);

@@ -94,6 +94,7 @@ namespace FenbeVel.FitMate.Forms.Models
             Sec1 = 0;
             Sec2 = 0;
             Tenth = 0;
+            TotalProgressSec = 0;
         }
 
         public void ResetTTime()
