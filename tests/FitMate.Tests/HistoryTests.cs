@@ -15,7 +15,7 @@ namespace FitMate.Tests
         {
             var folder = Phone.NewDataFolder();
             var today = DateTime.Today.AddMinutes(1);
-            await StoreWorkoutAndRuns(folder, today, today.AddDays(-7));
+            await StoreWorkoutAndRuns(folder, today, today.AddDays(-7), DateTime.Today);
             var phone = new FitMate.Device.Phone();
             if (phone.Start(folder).Contains("-- alert"))
                 phone.Run("answer Maybe later");
@@ -25,6 +25,17 @@ namespace FitMate.Tests
             var when = today.ToString("MMM d, yyyy, h:mm tt", CultureInfo.CreateSpecificCulture("en-US"));
             Assert.Contains($"Legs\n{when}\n2 exercises, 4 sets, 3:38 min\n", screen.Replace("\r", ""));
             Assert.DoesNotContain(today.AddDays(-7).ToString("MMM d, yyyy", CultureInfo.CreateSpecificCulture("en-US")), screen);
+            // the day's first run deleted: the week tapped again lists only the other, whose Details opens it
+            phone.Run("tap detailssmall");
+            phone.Run("answer Delete");
+            phone.Run("answer OK");
+            phone.Run(TapDay(today.Day < 15 ? today.AddDays(7) : today.AddDays(-7)));
+            screen = phone.Run(TapDay(today));
+            Assert.Contains(when, screen);
+            Assert.DoesNotContain("12:00 AM", screen);
+            phone.Run("tap detailssmall");
+            Assert.Contains("(RoundHistoryPage)", phone.Run("answer Details"));
+            phone.Run("back");
             screen = phone.Run("tap " + when);
             Assert.Contains("(RoundHistoryPage)", screen);
             Assert.Contains("Set 2", screen);
@@ -43,6 +54,14 @@ namespace FitMate.Tests
             var stored = await DependencyService.Get<IExerciseHistoryRepository>().GetExerciseHistories(1);
             Assert.Equal(25, stored[0].Quantity);
             Assert.Empty(phone.Errors);
+        }
+
+        // taps a day of the month's calendar, which starts on the Sunday on or before the 1st (a number may stand twice)
+        static string TapDay(DateTime day)
+        {
+            var first = new DateTime(day.Year, day.Month, 1);
+            var before = Enumerable.Range(0, 42).Select(i => first.AddDays(i - (int)first.DayOfWeek)).TakeWhile(d => d != day.Date);
+            return $"tap {day.Day} {before.Count(d => d.Day == day.Day) + 1}";
         }
 
         [Fact]

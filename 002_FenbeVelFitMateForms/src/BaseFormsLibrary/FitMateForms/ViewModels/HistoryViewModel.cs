@@ -279,7 +279,9 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                     GlobalId = Workouts[index].GlobalId,
                     LastModifiedUTC = DateTime.UtcNow.Ticks,
                 };
-                Workouts.RemoveAt(index);
+                for (var day = 0; day < allCalendarWorkouts.GetLength(1); day++)
+                    allCalendarWorkouts[CurrentWeek.CalendarIndex, day].Remove(Workouts[index]);
+                LoadWorkoutHistoryForWeek();
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     var history = await workoutHistoryRepo.GetWorkoutHistoryWithChildren(historyId);
