@@ -116,10 +116,10 @@ namespace Xamarin.Forms
             values[property] = value;
             if (Equals(old, value))
                 return;
-            property.PropertyChanged?.Invoke(this, old, value);
-            OnPropertyChanged(property.PropertyName);
             if (bindings.TryGetValue(property, out var binding))
                 binding.TargetChanged();
+            property.PropertyChanged?.Invoke(this, old, value);
+            OnPropertyChanged(property.PropertyName);
         }
 
         internal void SetInheritedBindingContext(object context)

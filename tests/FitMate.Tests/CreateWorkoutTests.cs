@@ -83,6 +83,24 @@ namespace FitMate.Tests
         }
 
         [Fact]
+        public void ExerciseNameSuggestionsFollowTheTextAndOneCanBePicked()
+        {
+            // the names used before are read once an app process: the runner as its own program
+            var printed = Phone.RunAsProgram("", Server.Url, "tap ok", "tap Create your first workout", "type NameInput Legs", "tap addsmall", "type NameInput Side Lunges", "tap ok", "tap addsmall", "type NameInput Squats", "tap ok", "tap ok",
+                "tap plusxs", "tap editsmall", "tap addsmall", "tap ok", "answer OK", "type NameEditInput Lun", "type NameEditInput Squ", "tap Squats", "quit");
+            string Shown(string command)
+            {
+                var from = printed.IndexOf("> " + command + "\n", StringComparison.Ordinal);
+                return printed.Substring(from, printed.IndexOf("\n> ", from, StringComparison.Ordinal) - from);
+            }
+
+            Assert.Contains("Side Lunges", Shown("type NameEditInput Lun"));
+            Assert.DoesNotContain("Squats", Shown("type NameEditInput Lun"));
+            Assert.DoesNotContain("Side Lunges", Shown("type NameEditInput Squ"));
+            Assert.Contains("<NameInput: Squats>", Shown("tap Squats"));
+        }
+
+        [Fact]
         public void SetupSaysWhatIsMissing()
         {
             var phone = new FitMate.Device.Phone();

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using FenbeVel.BaseFormsLibrary.Services;
 using FenbeVel.FitMate.Forms.Droid.Services;
 using FenbeVel.FitMate.Forms.Repositories;
@@ -20,6 +21,29 @@ namespace FitMate.Tests
             var folder = Path.Combine(Path.GetTempPath(), "fitmate-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "Documents"));
             return folder;
+        }
+
+        // the runner as its own program (a new app process) on a new data folder, pointed at a server; returns all it printed
+        public static string RunAsProgram(string options, string serverUrl, params string[] commands)
+        {
+            var runner = Path.Combine(AppContext.BaseDirectory, "FitMate.Device.dll");
+            var info = new ProcessStartInfo("dotnet", $"\"{runner}\" --data \"{NewDataFolder()}\" {options}")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            info.Environment["FITMATE_SERVER_URL"] = serverUrl;
+            info.Environment["AWS_ENDPOINT_URL"] = serverUrl + "/";
+            using var device = Process.Start(info);
+            var output = device.StandardOutput.ReadToEndAsync();
+            foreach (var command in commands)
+            {
+                device.StandardInput.WriteLine(command);
+            }
+            device.StandardInput.Close();
+            Xunit.Assert.True(device.WaitForExit(120000));
+            return output.Result;
         }
 
         public static void StartDataLayer(string dataFolder)

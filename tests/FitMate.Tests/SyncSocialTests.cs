@@ -140,24 +140,7 @@ namespace FitMate.Tests
         // next main page after the start's check
         static string MainPageAfterStart(string serverUrl, int versionCode)
         {
-            var runner = Path.Combine(AppContext.BaseDirectory, "FitMate.Device.dll");
-            var info = new ProcessStartInfo("dotnet", $"\"{runner}\" --data \"{Phone.NewDataFolder()}\" --version-code {versionCode}")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false
-            };
-            info.Environment["FITMATE_SERVER_URL"] = serverUrl;
-            info.Environment["AWS_ENDPOINT_URL"] = serverUrl + "/";
-            using var device = Process.Start(info);
-            var output = device.StandardOutput.ReadToEndAsync();
-            foreach (var command in new[] { "tap ok", "tap Create your first workout", "type NameInput Legs", "tap addsmall", "type NameInput Squat", "tap ok", "tap ok", "tap settingssec", "tap stopwatchsec", "quit" })
-            {
-                device.StandardInput.WriteLine(command);
-            }
-            device.StandardInput.Close();
-            Assert.True(device.WaitForExit(120000));
-            var text = output.Result;
+            var text = Phone.RunAsProgram($"--version-code {versionCode}", serverUrl, "tap ok", "tap Create your first workout", "type NameInput Legs", "tap addsmall", "type NameInput Squat", "tap ok", "tap ok", "tap settingssec", "tap stopwatchsec", "quit");
             return text.Substring(text.LastIndexOf("> tap stopwatchsec", StringComparison.Ordinal));
         }
 

@@ -105,6 +105,18 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             set => Set(ref newRoundName, value, nameof(NewRoundName));
         }
 
+        // a suggestion picked: its name is taken and the name edit left, as completing it does
+        public ExerciseNameViewModel SelectedSuggestion
+        {
+            get => null;
+            set
+            {
+                if (value == null) return;
+                NewRoundName = value.Text;
+                DisplayMode = AddEditRoundDisplayMode.Main;
+            }
+        }
+
         public string SetHour
         {
             get => setHour;
