@@ -125,6 +125,7 @@ namespace FitMate.Tests
             var stored = await DependencyService.Get<IWorkoutRepository>().GetGroup(clock.GetCurrentWorkout().GroupId);
             Assert.Equal(0, stored.CurrentExerciseIndex);
             Assert.True(stored.TotalSec >= 1);
+            Assert.Contains("[notification] Let's work out!: Consistency is key.", phone.Run("alarm"));
             Assert.Contains("Rest", phone.Run("resume"));
             phone.Run("tap StartStopButton");
         }

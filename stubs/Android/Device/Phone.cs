@@ -1,6 +1,6 @@
 // Stands in for the phone: it installs the app in a data folder (its private storage), starts the activity marked
 // MainLauncher = true through its lifecycle on the phone's main thread, and takes the user's commands (tap, type, pick,
-// toggle, answer, prompt, back, wait, sleep, resume, quit), each followed by what the phone shows: the lines the
+// toggle, answer, prompt, back, wait, sleep, resume, alarm, quit), each followed by what the phone shows: the lines the
 // device printed meanwhile ([toast] ..., [notification] ...) and the screen. The console program and the tests both
 // drive the app through this class.
 using System;
@@ -91,7 +91,7 @@ namespace FitMate.Device
             var alert = Alert.Current;
             if (Ended)
                 return "The app is closed.";
-            if (!onScreen && verb != "wait" && verb != "resume" && verb != "quit")
+            if (!onScreen && verb != "wait" && verb != "resume" && verb != "alarm" && verb != "quit")
                 return "The app is not on screen.";
             switch (verb)
             {
@@ -138,6 +138,10 @@ namespace FitMate.Device
                         return "The app is on screen already.";
                     Resume("OnRestart", "OnStart", "OnResume");
                     return null;
+                case "alarm":
+                    var wentOff = false;
+                    Call(() => wentOff = Android.App.AlarmManager.GoOff());
+                    return wentOff ? null : "No alarm is set.";
                 case "quit":
                     Quit();
                     return "";

@@ -3,7 +3,7 @@
 //   dotnet run --project stubs/Android/Device -- [--data <folder>] [--version-code N] [--version-name X]
 // --data is the app's private storage (a new folder is a new install; default: a new temporary folder).
 // Commands: tap <x:Name or text> [n: the n-th of that name], type <x:Name or placeholder> <text>, pick <x:Name> <item>,
-// toggle <x:Name>, answer <button>, prompt <text>, back, wait <seconds>, sleep, resume, quit.
+// toggle <x:Name>, answer <button>, prompt <text>, back, wait <seconds>, sleep, resume, alarm (the alarm set goes off), quit.
 using System;
 
 namespace FitMate.Device

@@ -1,7 +1,9 @@
 // Stand-in for Android.App (Mono.Android): the application context, activities and services with their lifecycle,
-// notifications (printed "[notification] title: text"), pending intents and alarms (printed when set).
+// notifications (printed "[notification] title: text"), pending intents and alarms (kept and printed when set; the
+// device lets one go off, delivering its intent to its receiver).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Content.PM;
 using Android.Media;
@@ -206,10 +208,14 @@ namespace Android.App
     public class PendingIntent : Java.Lang.Object
     {
         internal Intent Intent;
+        internal int RequestCode;
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
 
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent, RequestCode = requestCode };
+
+        // the same pending intent: its request code and the component its intent names (not its extras)
+        internal bool Matches(PendingIntent other) => RequestCode == other.RequestCode && Intent.ComponentType == other.Intent.ComponentType;
     }
 
     public enum AlarmType
@@ -219,12 +225,36 @@ namespace Android.App
 
     public class AlarmManager : Java.Lang.Object
     {
+        readonly List<(long At, PendingIntent Operation)> alarms = new List<(long, PendingIntent)>();
+
+        // a new alarm replaces the one set with the same pending intent
         public virtual void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {
+            alarms.RemoveAll(alarm => alarm.Operation.Matches(operation));
+            alarms.Add((triggerAtMillis, operation));
             var at = DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis).LocalDateTime;
             Shown.Line("alarm", "set for " + at.ToString("yyyy-MM-dd HH:mm") + " -> " + operation.Intent.ComponentType?.Name);
         }
 
-        public virtual void Cancel(PendingIntent operation) => Shown.Line("alarm", "cancelled -> " + operation.Intent.ComponentType?.Name);
+        public virtual void Cancel(PendingIntent operation)
+        {
+            alarms.RemoveAll(alarm => alarm.Operation.Matches(operation));
+            Shown.Line("alarm", "cancelled -> " + operation.Intent.ComponentType?.Name);
+        }
+
+        // The device: the alarm due first goes off as when its time comes, its intent delivered to the receiver it
+        // names; false when no alarm is set.
+        public static bool GoOff()
+        {
+            var manager = (AlarmManager)Application.Context.GetSystemService(Context.AlarmService);
+            if (manager.alarms.Count == 0)
+                return false;
+            var alarm = manager.alarms.OrderBy(a => a.At).First();
+            manager.alarms.Remove(alarm);
+            Shown.Line("alarm", "went off -> " + alarm.Operation.Intent.ComponentType?.Name);
+            var receiver = (BroadcastReceiver)Activator.CreateInstance(alarm.Operation.Intent.ComponentType);
+            receiver.OnReceive(Application.Context, alarm.Operation.Intent);
+            return true;
+        }
     }
 }
