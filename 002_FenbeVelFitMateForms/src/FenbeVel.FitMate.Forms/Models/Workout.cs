@@ -116,7 +116,6 @@ namespace FenbeVel.FitMate.Forms.Models
             copy.LastModifiedUTC = DateTime.UtcNow.Ticks;
             copy.ResetMainTime();
             copy.ResetTTime();
-            copy.TotalProgressSec = 0;
             copy.CurrentExerciseIndex = null;
             copy.CurrentWorkoutSet = 0;
             copy.CurrentWorkoutHistoryId = null;
