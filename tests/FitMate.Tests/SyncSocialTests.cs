@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using FenbeVel.FitMate.Forms.Droid.Services;
 using FenbeVel.FitMate.Forms.Models;
 using FenbeVel.FitMate.Forms.Repositories;
