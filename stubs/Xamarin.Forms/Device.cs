@@ -155,13 +155,11 @@ namespace Xamarin.Forms
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged
-        {
-            add { }
-            remove { }
-        }
+        public event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter) => canExecute?.Invoke(parameter) ?? true;
+
+        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 
         public void Execute(object parameter) => execute(parameter);
     }

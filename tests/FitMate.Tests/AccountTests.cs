@@ -33,7 +33,8 @@ namespace FitMate.Tests
             var phone = PhoneWithWorkout();
             phone.Run("tap settingssec");
             phone.Run("tap signupsmall");
-            var email = Server.NewEmail();
+            // a top-level domain of four letters
+            var email = Server.NewEmail().Replace(".com", ".info");
 
             Assert.Contains("(AuthVerificationPage)", SignUp(phone, email, Password, Password));
             phone.Run($"type VerificationCodeEntry {Server.CodeFor(email)}");
@@ -56,7 +57,7 @@ namespace FitMate.Tests
             phone.Run("tap signupsmall");
             var email = Server.NewEmail();
 
-            Assert.Contains("Invalid email address.", SignUp(phone, "a@mail.example.com", Password, Password));
+            Assert.Contains("Invalid email address.", SignUp(phone, "a@example", Password, Password));
             Assert.Contains("Password must be at least 8 characters.", SignUp(phone, email, "short", "short"));
             Assert.Contains("Passwords do not match.", SignUp(phone, email, Password, "secret124"));
             SignUp(phone, email, Password, Password);

@@ -1,5 +1,6 @@
 using FenbeVel.FitMate.Forms.Models;
 using FenbeVel.FitMate.Forms.Repositories;
+using FenbeVel.FitMate.Forms.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 
@@ -98,6 +99,21 @@ namespace FitMate.Tests
             Assert.DoesNotContain("Squats", Shown("type NameEditInput Lun"));
             Assert.DoesNotContain("Side Lunges", Shown("type NameEditInput Squ"));
             Assert.Contains("<NameInput: Squats>", Shown("tap Squats"));
+        }
+
+        [Fact]
+        public void NamesUsedBeforeKeepTheirLimit()
+        {
+            // more names than are kept, read at once: the latest stay
+            var names = Enumerable.Range(0, InMemoryHistories.MAX_HISTORY_IN_MEMORY + 1).Select(i => new ExerciseNameViewModel { Text = Guid.NewGuid().ToString("N") }).ToList();
+            InMemoryHistories.InsertAtEnd(names, names.Count);
+            Assert.Equal(InMemoryHistories.MAX_HISTORY_IN_MEMORY, InMemoryHistories.Size);
+            Assert.Equal(names.Last().Text, InMemoryHistories.Get(InMemoryHistories.MAX_HISTORY_IN_MEMORY - 1).Text);
+
+            // a name cut off to make room can be taken again
+            InMemoryHistories.InsertAtEnd(new[] { new ExerciseNameViewModel { Text = "Plank" } }, 1);
+            InMemoryHistories.InsertAtEnd(names.Last());
+            Assert.Equal(names.Last().Text, InMemoryHistories.Get(InMemoryHistories.MAX_HISTORY_IN_MEMORY - 1).Text);
         }
 
         [Fact]

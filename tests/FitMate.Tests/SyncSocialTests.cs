@@ -114,6 +114,45 @@ namespace FitMate.Tests
             Assert.True(settings.LastSyncUTC > firstSync);
         }
 
+        static void Sync() => new BackgroundSyncWorker(Android.App.Application.Context, new AndroidX.Work.WorkerParameters()).DoWork();
+
+        // a phone signed in to the account, its data synced
+        static async Task<string> SignedInPhone(string email)
+        {
+            var folder = Phone.NewDataFolder();
+            Phone.StartDataLayer(folder);
+            await DependencyService.Get<IAWSService>().SignIn(email, Password);
+            Sync();
+            return folder;
+        }
+
+        [Fact]
+        public async Task AnExerciseAndARoundAddedOnOnePhoneReachTheOther()
+        {
+            Phone.StartDataLayer(Phone.NewDataFolder());
+            var email = await NewAccount(Server.NewEmail());
+            var first = await SignedInPhone(email);
+            var workout = new Workout { GlobalId = Guid.NewGuid().ToString("N"), GroupName = "Legs", NumOfWorkoutSets = 1, LastModifiedUTC = DateTime.UtcNow.Ticks };
+            await DependencyService.Get<IWorkoutRepository>().InsertGroup(workout);
+            var run = new WorkoutHistory { GlobalId = Guid.NewGuid().ToString("N"), WorkoutGlobalId = workout.GlobalId, WorkoutName = "Legs", StartTime = DateTime.UtcNow.Ticks, LastModifiedUTC = DateTime.UtcNow.Ticks };
+            await DependencyService.Get<IWorkoutHistoryRepository>().InsertWorkoutHistory(run);
+            Sync();
+            var second = await SignedInPhone(email);
+
+            // the first phone adds an exercise to the workout and a round to the run, as the edit page and the timer do
+            Phone.StartDataLayer(first);
+            await DependencyService.Get<IExerciseRepository>().InsertExercise(new Exercise { GlobalId = Guid.NewGuid().ToString("N"), ExerciseName = "Squats", _GroupId = workout.GroupId, WorkoutGlobalId = workout.GlobalId, LastModifiedUTC = DateTime.UtcNow.Ticks });
+            await DependencyService.Get<IWorkoutRepository>().UpdateGroup(workout);
+            await DependencyService.Get<IExerciseHistoryRepository>().InsertExerciseHistory(new ExerciseHistory { GlobalId = Guid.NewGuid().ToString("N"), RoundName = "Squats", WorkoutSetNumber = 1, _HistoryId = run.HistoryId, WorkoutHistoryGlobalId = run.GlobalId }, false);
+            await DependencyService.Get<IWorkoutHistoryRepository>().UpdateHistoryOnly(run);
+            Sync();
+            Phone.StartDataLayer(second);
+            Sync();
+
+            Assert.Equal("Squats", (await DependencyService.Get<IWorkoutRepository>().GetWorkoutsWithExercises()).Single().Exercises.Single().ExerciseName);
+            Assert.Equal("Squats", (await DependencyService.Get<IWorkoutHistoryRepository>().GetWorkoutHistoriesWithChildren()).Single().Rounds.Single().RoundName);
+        }
+
         [Fact]
         public async Task HighscoreShowsTwoUsersInOrderWithTheirRanks()
         {

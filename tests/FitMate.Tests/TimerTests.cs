@@ -181,6 +181,43 @@ namespace FitMate.Tests
         }
 
         [Fact]
+        public async Task ASilentRunEndsWithoutTheCompletionSound()
+        {
+            var a = NewExercise("A", 0, 1, 0, noRest: true);
+            a.AutoMoveNextSet = true;
+            var phone = await StartOn(NewWorkout(ExerciseTrainingOrder.Circuit, 1, a));
+            var workout = DependencyService.Get<IClockStateService>().GetCurrentWorkout();
+            DependencyService.Get<ISettingsRepository>().Get().SilentMode = true;
+
+            var printed = phone.Run("tap StartStopButton") + RunUntil(phone, () => workout.IsWorkoutRunEnd);
+
+            Assert.True(workout.IsWorkoutRunEnd);
+            Assert.DoesNotContain("[sound]", printed);
+            Assert.Contains("[vibrate]", printed.Substring(printed.LastIndexOf("[notification]", StringComparison.Ordinal)));
+        }
+
+        [Fact]
+        public async Task StoppedAndStartedAtOnceTheClockKeepsItsPace()
+        {
+            var phone = await StartOn(NewWorkout(ExerciseTrainingOrder.Circuit, 1, NewExercise("Squats", 0, 60, 10)));
+            var workout = DependencyService.Get<IClockStateService>().GetCurrentWorkout();
+            var service = DependencyService.Get<IBackgroundService>();
+            phone.Run("tap StartStopButton");
+
+            // a pause and a resume quicker than a tick, while the clock's loop waits for it
+            service.Stop(true);
+            service.Start();
+            var from = workout.TotalProgressSec;
+            var clock = Stopwatch.StartNew();
+            phone.Run("wait 3");
+            var ran = workout.TotalProgressSec - from;
+            var elapsed = clock.Elapsed.TotalSeconds;
+            phone.Run("tap StartStopButton");
+
+            Assert.InRange(ran, elapsed - 1.5, elapsed + 1);
+        }
+
+        [Fact]
         public async Task ARestAfterALongerSetRunsItsOwnLengthThenMovesOn()
         {
             var a = NewExercise("A", 0, 5, 1);

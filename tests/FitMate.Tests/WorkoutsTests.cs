@@ -65,6 +65,10 @@ namespace FitMate.Tests
             Assert.Equal("Dips0v,Curls1^v,Push-ups2^", Names());
             vm.SwapExercise(2, 1);
             Assert.Equal("Dips0v,Push-ups1^v,Curls2^", Names());
+            // an exercise put first: it can't go up, the one it pushed down can
+            vm.InsertExerciseInMemoryAt(0, new ExerciseViewModel { RoundName = "Squats", SetHr = "0", SetMin = "00", SetSec = "00", NoRest = true });
+            Assert.Equal("Squats0v,Dips1^v,Push-ups2^v,Curls3^", Names());
+            vm.RemoveExerciseInMemoryAt(0);
             // deleting the last exercise: the one before becomes last, and the store loses it
             vm.RemoveExerciseInMemoryAt(2);
             Assert.Equal("Dips0v,Push-ups1^", Names());
@@ -86,6 +90,35 @@ namespace FitMate.Tests
                 phone.Run("answer OK");
             }
             Assert.Contains("A workout without a warm-up needs at least one exercise.", phone.Run("tap ok"));
+            Assert.Empty(phone.Errors);
+
+            // an exercise of over an hour shows its hours
+            var round = new AddEditRoundViewModel();
+            round.Initialize(new ExerciseViewModel { SetHr = "1", SetMin = "00", SetSec = "30", RestHr = "0", RestMin = "00", RestSec = "10" });
+            Assert.Equal(("1:00:30", "00:10"), (round.SetTimeString, round.RestTimeString));
+        }
+
+        [Fact]
+        public async Task TwoWorkoutsDeletedInARowLeaveTheThird()
+        {
+            var folder = Phone.NewDataFolder();
+            await StoreWorkouts(folder);
+            foreach (var name in new[] { "Back", "Core" })
+                await DependencyService.Get<IWorkoutRepository>().InsertGroup(new Workout { GlobalId = Guid.NewGuid().ToString("N"), GroupName = name, NumOfWorkoutSets = 1 });
+            var phone = new FitMate.Device.Phone();
+            phone.Start(folder);
+            var vm = new WorkoutSelectionViewModel();
+            vm.LoadData();
+            phone.Run("wait 0.5");
+            var ids = vm.Workouts.Select(w => w.GroupId).ToList();
+
+            vm.DeleteWorkout(ids[0]);
+            vm.DeleteWorkout(ids[1]);
+            phone.Run("wait 1");
+
+            Assert.Equal(new[] { ids[2] }, vm.Workouts.Select(w => w.GroupId));
+            var stored = await DependencyService.Get<IWorkoutRepository>().GetWorkoutsWithExercises();
+            Assert.Equal(new[] { "Arms", vm.Workouts[0].WorkoutName }.OrderBy(n => n), stored.Select(w => w.GroupName).OrderBy(n => n));
             Assert.Empty(phone.Errors);
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Android.Media (Mono.Android): sounds from the app's raw resources (a started one is printed
-// "[sound] name") and the device's notification volume.
+// "[sound] name") and the device's media and notification volumes.
 using Android.Content;
 using Android.OS;
 
@@ -7,6 +7,7 @@ namespace Android.Media
 {
     public enum Stream
     {
+        Music = 3,
         Notification = 5
     }
 

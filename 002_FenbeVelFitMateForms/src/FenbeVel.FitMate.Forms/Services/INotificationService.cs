@@ -11,7 +11,7 @@ namespace FenbeVel.FitMate.Forms.Services
         void PlayEnd(Boolean toPlaySound);
         void PlayReady(Boolean toPlaySound);
 
-        void CompleteNotification();
+        void CompleteNotification(Boolean toPlaySound = true);
 
         void ClearNotification();
 

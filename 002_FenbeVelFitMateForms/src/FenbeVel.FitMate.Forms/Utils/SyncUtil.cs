@@ -37,6 +37,11 @@ namespace FenbeVel.FitMate.Forms.Utils
             IEnumerable<ShadowExercise> shadowExercises;
             if (settings.LastSyncUTC.HasValue)
             {
+                // a new exercise from the server may belong to a workout not modified here
+                foreach (var wo in await workoutRepo.GetWorkoutsWithExercises())
+                {
+                    workoutGlobalLocalIdMap[wo.GlobalId] = wo.GroupId;
+                }
                 workoutAndExercises = await workoutRepo.GetWorkoutsWithExercisesByMinLastModified(settings.LastSyncUTC.Value.Ticks);
                 shadowWorkouts = await shadowRepo.GetWorkoutsByMinLastModified(settings.LastSyncUTC.Value.Ticks);
                 shadowExercises = await shadowRepo.GetExercisesByMinLastModified(settings.LastSyncUTC.Value.Ticks);
@@ -369,6 +374,11 @@ namespace FenbeVel.FitMate.Forms.Utils
             IEnumerable<ShadowExerciseHistory> shadowExerciseHistories;
             if (settings.LastSyncUTC.HasValue)
             {
+                // a new round from the server may belong to a workout history not modified here
+                foreach (var wh in await workoutHistoryRepo.GetWorkoutHistoriesWithoutChildrenOrderByStartTimeDesc())
+                {
+                    workoutHistoryGlobalLocalIdMap[wh.GlobalId] = wh.HistoryId;
+                }
                 workoutAndExerciseHistories = await workoutHistoryRepo.GetWorkoutHistoriesWithChildrenByMinLastModified(settings.LastSyncUTC.Value.Ticks);
                 shadowWorkoutHistories = await shadowRepo.GetWorkoutHistoriesByMinLastModified(settings.LastSyncUTC.Value.Ticks);
                 shadowExerciseHistories = await shadowRepo.GetExerciseHistoriesByMinLastModified(settings.LastSyncUTC.Value.Ticks);
@@ -805,7 +815,7 @@ namespace FenbeVel.FitMate.Forms.Utils
                             exerciseGlobalLocalIdMap[i.GlobalId] = i.ExerciseId;
                         }
                     }
-                    await shadowRepo.InsertExercises(response.ExerciseC.Select(i => new ShadowExercise(i.ToTransportObject())));
+                    await shadowRepo.InsertExercises(response.ExerciseC.Where(i => workoutGlobalLocalIdMap.ContainsKey(i.WorkoutGlobalId)).Select(i => new ShadowExercise(i.ToTransportObject())));
                 }
                 if (response.ExerciseEServer?.Count > 0)
                 {
@@ -923,7 +933,7 @@ namespace FenbeVel.FitMate.Forms.Utils
                             exerciseHistoryGlobalLocalIdMap[i.GlobalId] = i.RoundHistoryId;
                         }
                     }
-                    await shadowRepo.InsertExerciseHistories(response.ExerciseHistoryC.Select(i => new ShadowExerciseHistory(i.ToTransportObject())));
+                    await shadowRepo.InsertExerciseHistories(response.ExerciseHistoryC.Where(i => workoutHistoryGlobalLocalIdMap.ContainsKey(i.WorkoutHistoryGlobalId)).Select(i => new ShadowExerciseHistory(i.ToTransportObject())));
                 }
                 if (response.ExerciseHistoryEServer?.Count > 0)
                 {

@@ -54,7 +54,7 @@ namespace FenbeVel.FitMate.Forms.Utils {
                 }
             }
 
-            if ( !string.IsNullOrEmpty ( keyFragment ) && value.Length > 0 )
+            if ( !string.IsNullOrEmpty ( keyFragment ) && last == '~' )
                 resolveAction.Invoke ( ent, keyFragment, value.ToString () );
 
             return ent;
@@ -118,7 +118,7 @@ namespace FenbeVel.FitMate.Forms.Utils {
                 }
             }
 
-            if ( !string.IsNullOrEmpty ( keyFragment ) && value.Length > 0 )
+            if ( !string.IsNullOrEmpty ( keyFragment ) && last == '~' )
             {
                 resolveAction.Invoke ( ent, keyFragment, value.ToString () );
                 entities.Add ( ent );

@@ -153,8 +153,8 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             set => Set(ref restSec, value, nameof(RestSec), nameof(RestTimeString));
         }
 
-        public string SetTimeString => $"{SetMin}:{SetSec}";
-        public string RestTimeString => $"{RestMin}:{RestSec}";
+        public string SetTimeString => string.IsNullOrWhiteSpace(SetHour) || SetHour == "0" ? $"{SetMin}:{SetSec}" : $"{SetHour}:{SetMin}:{SetSec}";
+        public string RestTimeString => string.IsNullOrWhiteSpace(RestHour) || RestHour == "0" ? $"{RestMin}:{RestSec}" : $"{RestHour}:{RestMin}:{RestSec}";
 
         public bool NoRest
         {

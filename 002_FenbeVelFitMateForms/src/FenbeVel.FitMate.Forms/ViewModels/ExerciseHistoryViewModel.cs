@@ -232,6 +232,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
         public async Task QuantityEdit()
         {
             quantityEditCanExecute = false;
+            (quantityEditCommand as Command)?.ChangeCanExecute();
             var result = await userDialogs.PromptAsync(new PromptConfig
             {
                 Title = AppResources.EditHistory,
@@ -250,12 +251,13 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 if (quantityInput > 0)
                 {
                     Quantity = quantityInput;
-                    Summary = String.Format("{0} {1}", Quantity, Constants.QUANTITYBASE_DESCRIPTION[Unit].ToLower())
+                    Summary = String.Format("{0} {1} ({2} {3} {1})", Quantity, Constants.QUANTITYBASE_DESCRIPTION[Unit].ToLower(), AppResources.GoalNoCap, QuantityGoal)
                         + summary.Substring(summary.IndexOf(','));
                     await exerciseHistoryRepo.UpdateQuantity(ExerciseHistoryId, GlobalId, quantityInput);
                 }
             }
             quantityEditCanExecute = true;
+            (quantityEditCommand as Command)?.ChangeCanExecute();
         }
 
         private string workoutSetNumberDisplay;

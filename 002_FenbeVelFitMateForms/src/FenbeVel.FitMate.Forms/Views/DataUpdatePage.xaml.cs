@@ -60,7 +60,9 @@ namespace FenbeVel.FitMate.Forms.Views
                         Navigation.RemovePage(this);
                     });
                 }
-            });
+            }).ContinueWith(upgrade => Device.BeginInvokeOnMainThread(() =>
+                DisplayAlert(AppResources.Error, AppResources.ErrorOccurredTryAgainLater + ": " + upgrade.Exception.InnerException.Message, AppResources.OK)),
+                TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 }

@@ -365,6 +365,7 @@ namespace FenbeVel.FitMate.Forms.Views
             }
             catch (Exception)
             {
+                throw;
             }
 		}
 

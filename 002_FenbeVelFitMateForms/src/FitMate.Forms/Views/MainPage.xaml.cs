@@ -183,7 +183,7 @@ namespace FenbeVel.FitMate.Forms.Views
                 if (answer)
                 {
                     MainViewModel context = (MainViewModel) BindingContext;
-                    Task.Run(async () => { await context.DeleteCurrentWorkout(); });
+                    await Task.Run(async () => { await context.DeleteCurrentWorkout(); });
                     await Navigation.PushAsync(new WorkoutSelectionPage(
                         WorkoutSetupPageOrigin.WorkoutSelectionAfterDeletion));
                 }

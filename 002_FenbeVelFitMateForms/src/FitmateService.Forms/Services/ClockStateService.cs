@@ -149,7 +149,7 @@ namespace FenbeVel.FitMate.Forms.Services
             if (GetProgress() == ProgressType.NA)
                 return 0;
             else
-                return (currentGroup.TotalProgressSec > currentGroup.MaxTotalProgressSec) ? 100.0 : (currentGroup.TotalProgressSec * 100.0 / currentGroup.MaxTotalProgressSec);
+                return (currentGroup.TotalProgressSec >= currentGroup.MaxTotalProgressSec) ? 100.0 : (currentGroup.TotalProgressSec * 100.0 / currentGroup.MaxTotalProgressSec);
         }
 
         public void ResetClock()

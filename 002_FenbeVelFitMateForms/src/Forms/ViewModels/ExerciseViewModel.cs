@@ -205,6 +205,8 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 {
                     unit = value;
                     OnPropertyChanged(nameof(Unit));
+                    OnPropertyChanged(nameof(UnitString));
+                    OnPropertyChanged(nameof(ExerciseSummary));
                 }
             }
         }

@@ -54,7 +54,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                         {
                             await workoutRepo.UpdateGroupAndExercises(clockService.GetCurrentWorkout());
                         }
-                        Workout newWorkout = selectedWorkout.MirrorWorkout;
+                        Workout newWorkout = value.MirrorWorkout;
                         WorkoutHistory woHistory = null;
                         if (newWorkout.CurrentWorkoutHistoryId != null)
                         {
@@ -141,9 +141,10 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 }
                 index++;
             }
+            var workoutToDelete = workouts[index];
             Task.Run(async () =>
             {
-                Workout mirrorWorkout = workouts[index].MirrorWorkout;
+                Workout mirrorWorkout = workoutToDelete.MirrorWorkout;
                 await CompleteHistories(mirrorWorkout);
                 await shadowRepo.UpdateWorkouts(
                     new ShadowWorkout[]
@@ -161,7 +162,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 await workoutRepo.DeleteWorkout(groupId);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Workouts.RemoveAt(index);
+                    Workouts.Remove(Workouts.FirstOrDefault(w => w.GroupId == groupId));
                     OnPropertyChanged(nameof(IsWorkoutListEmpty));
                 });
             });

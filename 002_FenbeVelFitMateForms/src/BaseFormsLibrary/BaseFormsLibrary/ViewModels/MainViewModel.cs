@@ -144,6 +144,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
         private async Task MoveNextOrReset()
         {
             moveNextCanExecute = false;
+            (moveNextCommand as Command)?.ChangeCanExecute();
             if (clockService.GetIsRunning())
             {
                 if (clockService.GetCurrentWorkout().TotalProgressSec > 1)
@@ -156,6 +157,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 await Reset();
             }
             moveNextCanExecute = true;
+            (moveNextCommand as Command)?.ChangeCanExecute();
         }
 
         private async Task Reset()
@@ -989,7 +991,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                         {
                             await workoutRepo.UpdateGroupAndExercises(clockService.GetCurrentWorkout());
                         }
-                        var newWorkout = selectedOtherWorkout.MirrorWorkout;
+                        var newWorkout = value.MirrorWorkout;
                         WorkoutHistory woHistory = null;
                         if (newWorkout.CurrentWorkoutHistoryId.HasValue)
                         {
@@ -1141,9 +1143,10 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 }
                 index++;
             }
+            var workoutToDelete = otherWorkouts[index];
             Task.Run(async () =>
             {
-                var wo = otherWorkouts[index].MirrorWorkout;
+                var wo = workoutToDelete.MirrorWorkout;
                 await CompleteHistories(wo);
                 await shadowRepo.UpdateWorkouts(new ShadowWorkout
                 {
@@ -1162,7 +1165,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 await workoutRepo.DeleteWorkout(groupId);
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    OtherWorkouts.RemoveAt(index);
+                    OtherWorkouts.Remove(OtherWorkouts.FirstOrDefault(w => w.GroupId == groupId));
                     OnPropertyChanged(nameof(WorkoutButtonsRowSpan));
                     OnPropertyChanged(nameof(IsWorkoutSettingsModeWithOtherWorkout));
                 });

@@ -16,11 +16,13 @@ namespace FenbeVel.FitMate.Forms.ViewModels
 {
     public class HistoryViewModel : ABaseViewModel
     {
-        private readonly static DateTime ThisMonthDate;
-        static HistoryViewModel()
+        private static DateTime ThisMonthDate
         {
-            var today = DateTime.Today;
-            ThisMonthDate = today.AddDays(-1 * (DateTime.Today.Day - 1));
+            get
+            {
+                var today = DateTime.Today;
+                return today.AddDays(-1 * (today.Day - 1));
+            }
         }
 
         public DateTime CurrentMonthDate

@@ -53,7 +53,12 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             {
                 if (LastSearchedIndex > (MAX_HISTORY_IN_MEMORY - count)) LastSearchedIndex = MAX_HISTORY_IN_MEMORY - count;
                 if (FirstSearchedIndex > (MAX_HISTORY_IN_MEMORY - count)) FirstSearchedIndex = MAX_HISTORY_IN_MEMORY - count;
-                endIndexExclusive = (endIndexExclusive - oldSize - count + (MAX_HISTORY_IN_MEMORY)) % urls.Length;
+                for (var cut = oldSize + count - MAX_HISTORY_IN_MEMORY; cut > 0 && Size > 0; cut--)
+                {
+                    endIndexExclusive = (endIndexExclusive - 1 + urls.Length) % urls.Length;
+                    historyUrlsIndexMap.Remove(urls[endIndexExclusive].Text);
+                    urls[endIndexExclusive] = null;
+                }
             }
             foreach (var item in items)
             {

@@ -496,7 +496,7 @@ namespace FenbeVel.FitMate.Forms.Services
 			await this.woHistoryRepo.UpdateHistoryOnly(workoutHistory);
 		}
 
-		protected async Task RunClock()
+		protected async Task RunClock(CancellationToken token)
 		{
 			long lastMs = 0;
 			long nowMS = 0;
@@ -518,7 +518,7 @@ namespace FenbeVel.FitMate.Forms.Services
 
 				await onTick.Invoke(numOfIteration);
 
-			} while (cancelSource != null && !cancelSource.IsCancellationRequested && clockService.GetIsRunning());
+			} while (!token.IsCancellationRequested && clockService.GetIsRunning());
 
 			stopWatch.Stop();
 		}
@@ -526,12 +526,13 @@ namespace FenbeVel.FitMate.Forms.Services
 		public void StartThread()
 		{
 			cancelSource = new CancellationTokenSource();
+			var token = cancelSource.Token;
 			this.onTick = this.OnTickTimer;
 			runningWatchTask = Task.Run(async () =>
 			{
 				try
 				{
-					await RunClock();
+					await RunClock(token);
 				}
 				catch (OperationCanceledException) { }
 			}, cancelSource.Token);

@@ -103,6 +103,7 @@ namespace FenbeVel.FitMate.Forms.Repositories
 		public async Task DeleteOldWorkout(long maxOnGoingStartTime)
 		{
 			await sqlService.ExecuteAsync("DELETE FROM Exercise WHERE _GroupId = 0 OR _GroupId IS NULL"); // to sanitize exercise
+			await sqlService.ExecuteAsync("DELETE FROM ExerciseHistory WHERE _HistoryId IN (SELECT HistoryId FROM WorkoutHistory WHERE IsOngoing = 1 AND StartTime < ?)", maxOnGoingStartTime);
 			await sqlService.ExecuteAsync("DELETE FROM WorkoutHistory WHERE IsOngoing = 1 AND StartTime < ?", maxOnGoingStartTime);
 		}
 		public async Task UpgradeToV1(IEnumerable<WorkoutHistory> workoutHistories)

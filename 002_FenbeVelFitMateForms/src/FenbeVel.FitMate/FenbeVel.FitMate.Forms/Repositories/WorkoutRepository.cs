@@ -132,11 +132,12 @@ namespace FenbeVel.FitMate.Forms.Repositories
 		{
 			bool isChanged = false;
 
-			if (wo.Exercises == null || wo.Exercises.Count == 0) { wo.CurrentExerciseIndex = null; return false; }
+			if (wo.Exercises == null || wo.Exercises.Count == 0) { isChanged = wo.CurrentExerciseIndex != null; wo.CurrentExerciseIndex = null; return isChanged; }
 
 			if (wo.CurrentExerciseIndex != null && wo.CurrentExerciseIndex >= wo.Exercises.Count)
 			{
 				wo.CurrentExerciseIndex = wo.Exercises.Count - 1;
+				isChanged = true;
 			}
 
 			wo.Exercises.Sort(exeComparer);

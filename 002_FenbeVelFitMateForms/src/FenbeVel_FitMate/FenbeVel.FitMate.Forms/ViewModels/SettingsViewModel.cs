@@ -82,7 +82,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
         {
             await shadowRepo.ClearShadows();
             var settings = await settingsRepo.GetAsync();
-            settings.ClearUserAccountAsync();
+            await settings.ClearUserAccountAsync();
             OnPropertyChanged(nameof(SignInUser));
             OnPropertyChanged(nameof(IsSignedOut));
             OnPropertyChanged(nameof(LastSyncString));

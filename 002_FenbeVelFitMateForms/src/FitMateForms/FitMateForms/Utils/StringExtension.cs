@@ -5,7 +5,7 @@ namespace FenbeVel.FitMate.Forms.Utils
     public static class StringExtension
     {
         private static readonly Regex EmailRegex = new Regex(
-            @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$",
+            @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$",
             RegexOptions.CultureInvariant);
 
         public static bool IsValidEmail(this string email)

@@ -196,7 +196,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 Exercises[i].ExerciseOrder = i;
                 Exercises[i].IsDirty = true;
             }
-            if (Exercises.Count == 2 || roundOrder == Exercises.Count - 1)
+            if (Exercises.Count == 2 || roundOrder == 0 || roundOrder == Exercises.Count - 1)
             {
                 ReloadExerciseButtonStates();
             }

@@ -175,10 +175,8 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
 
         public void PlayEnd(bool toPlaySound)
         {
-            if (toPlaySound) {
-                Vibrate();
-            }
-            CompleteNotification();
+            CompleteNotification(toPlaySound);
+            Vibrate();
         }
 
         void Vibrate()
@@ -236,7 +234,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
             Android.Util.Log.Debug("Notif", "UpdateNotification 4");
         }
 
-        public void CompleteNotification()
+        public void CompleteNotification(bool toPlaySound = true)
         {
             notificationObject
                 .SetOngoing(false)
@@ -248,6 +246,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
             var notificationManager = AndroidApplication.Context.GetSystemService(global::Android.Content.Context.NotificationService) as NotificationManager;
             notificationManager.Notify(notificationId, notificationObject.Build());
 
+            if (!toPlaySound) return;
             if (completePlayer == null) {
                 completePlayer = MediaPlayer.Create(AndroidApplication.Context, AndroidResourc.Raw.Complete);
                 var completeAudioBuilder = new AudioAttributes.Builder();
@@ -381,12 +380,12 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
         {
             var audioManager = AndroidApplication.Context.GetSystemService(global::Android.Content.Context.AudioService) as AudioManager;
             if (audioManager != null) {
-                var currentVolume = audioManager.GetStreamVolume(Stream.Notification);
+                var currentVolume = audioManager.GetStreamVolume(Stream.Music);
                 var minVolume = 0;
                 if ((int) Build.VERSION.SdkInt >= (int) BuildVersionCodes.P) {
-                    minVolume = audioManager.GetStreamMinVolume(Stream.Notification);
+                    minVolume = audioManager.GetStreamMinVolume(Stream.Music);
                 }
-                var maxVolume = audioManager.GetStreamMaxVolume(Stream.Notification);
+                var maxVolume = audioManager.GetStreamMaxVolume(Stream.Music);
                 return currentVolume <= 0.2*(maxVolume - minVolume)+minVolume;
             } else return false;
         }
