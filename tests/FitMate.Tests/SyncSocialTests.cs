@@ -35,6 +35,9 @@ namespace FitMate.Tests
             return email;
         }
 
+        // the app's own background sync, as WorkManager runs it
+        static void Sync() => new BackgroundSyncWorker(Android.App.Application.Context, new AndroidX.Work.WorkerParameters()).DoWork();
+
         // an account whose phone synced a workout and the given number of completed runs of it
         static async Task SyncedAccount(string email, int runs)
         {
@@ -54,7 +57,7 @@ namespace FitMate.Tests
                     LastModifiedUTC = DateTime.UtcNow.Ticks
                 });
             }
-            new BackgroundSyncWorker(Android.App.Application.Context, new AndroidX.Work.WorkerParameters()).DoWork();
+            Sync();
         }
 
         [Fact]
@@ -103,18 +106,16 @@ namespace FitMate.Tests
             var workout = new Workout { GlobalId = Guid.NewGuid().ToString("N"), GroupName = "Legs", NumOfWorkoutSets = 1 };
             await DependencyService.Get<IWorkoutRepository>().InsertGroup(workout);
             var settings = DependencyService.Get<ISettingsRepository>().Get();
-            new BackgroundSyncWorker(Android.App.Application.Context, new AndroidX.Work.WorkerParameters()).DoWork();
+            Sync();
             var firstSync = settings.LastSyncUTC;
 
             // as App.OnSleep saves the current workout
             await DependencyService.Get<IWorkoutRepository>().UpdateGroupAndExercises(workout);
-            new BackgroundSyncWorker(Android.App.Application.Context, new AndroidX.Work.WorkerParameters()).DoWork();
+            Sync();
 
             Assert.NotNull(firstSync);
             Assert.True(settings.LastSyncUTC > firstSync);
         }
-
-        static void Sync() => new BackgroundSyncWorker(Android.App.Application.Context, new AndroidX.Work.WorkerParameters()).DoWork();
 
         // a phone signed in to the account, its data synced
         static async Task<string> SignedInPhone(string email)
