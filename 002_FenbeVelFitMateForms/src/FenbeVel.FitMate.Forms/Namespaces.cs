@@ -1,8 +1,0 @@
-// namespaces that the code only imports
-namespace FenbeVel.FitMate.Forms.Interfaces
-{
-}
-
-namespace FenbeVel.FitMate.Forms.Services.Repository
-{
-}
