@@ -14,13 +14,13 @@ namespace FenbeVel.FitMate.Forms.Droid
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            ((ABackgroundService)DependencyService.Get<IBackgroundService>()).StartThread();
+            DependencyService.Get<IBackgroundService>().StartThread();
             return StartCommandResult.Sticky;
         }
 
         public override void OnDestroy()
         {
-            ((ABackgroundService)DependencyService.Get<IBackgroundService>()).StopThread();
+            DependencyService.Get<IBackgroundService>().StopThread();
             base.OnDestroy();
         }
     }

@@ -9,7 +9,7 @@ using Android.OS;
 using Android.Speech.Tts;
 
 using AndroidApplication = Android.App.Application;
-using AndroidResourc = FenbeVel.FitMate.Forms.Droid.Resource;
+using AndroidResource = FenbeVel.FitMate.Forms.Droid.Resource;
 using FenbeVel.BaseFormsLibrary.Utils;
 using FenbeVel.FitMate.Forms.Services;
 using FenbeVel.FitMate.Forms.Utils;
@@ -134,7 +134,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
             if (toPlaySound) {
                 if (setPlayer == null) {
                     Android.Util.Log.Debug("notif", "setPlayer init 1");
-                    setPlayer = MediaPlayer.Create(AndroidApplication.Context, AndroidResourc.Raw.Set);
+                    setPlayer = MediaPlayer.Create(AndroidApplication.Context, AndroidResource.Raw.Set);
                     Android.Util.Log.Debug("notif", "setPlayer init 2");
                     setPlayer.SetVolume(1, 1);
                     Android.Util.Log.Debug("notif", "setPlayer init 3");
@@ -148,7 +148,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
                     setPlayer.Looping = false;
                 }
                 Android.Util.Log.Debug("notif", "setPlayer init 7");
-                UpdateNotification(AndroidResourc.Raw.Set, CHANNEL_ID_SET, setPlayer);
+                UpdateNotification(AndroidResource.Raw.Set, CHANNEL_ID_SET, setPlayer);
             }
 
             Vibrate();
@@ -158,7 +158,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
         {
             if (toPlaySound) {
                 if (restPlayer == null) {
-                    restPlayer = MediaPlayer.Create(AndroidApplication.Context, AndroidResourc.Raw.Rest);
+                    restPlayer = MediaPlayer.Create(AndroidApplication.Context, AndroidResource.Raw.Rest);
                     restPlayer.SetVolume(1, 1);
 
                     var restAudioAttr = new AudioAttributes.Builder()
@@ -167,7 +167,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
                     restPlayer.SetAudioAttributes(restAudioAttr);
                     restPlayer.Looping = false;
                 }
-                UpdateNotification(AndroidResourc.Raw.Rest, CHANNEL_ID_REST, restPlayer);
+                UpdateNotification(AndroidResource.Raw.Rest, CHANNEL_ID_REST, restPlayer);
             }
             
             Vibrate();
@@ -196,7 +196,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
             var resultIntent = new Intent(AndroidApplication.Context, typeof(MainActivity));
             var resultPendingIntent = PendingIntent.GetActivity(AndroidApplication.Context, 0, resultIntent, PendingIntentFlags.CancelCurrent);
             notificationObject = new Notification.Builder(AndroidApplication.Context)
-                .SetSmallIcon(AndroidResourc.Drawable.ic_notification)
+                .SetSmallIcon(AndroidResource.Drawable.ic_notification)
                 .SetContentTitle(record.GroupName)
                 .SetContentText(clockService.GetNotificationSummary())
                 .SetContentIntent(resultPendingIntent)
@@ -248,7 +248,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
 
             if (!toPlaySound) return;
             if (completePlayer == null) {
-                completePlayer = MediaPlayer.Create(AndroidApplication.Context, AndroidResourc.Raw.Complete);
+                completePlayer = MediaPlayer.Create(AndroidApplication.Context, AndroidResource.Raw.Complete);
                 var completeAudioBuilder = new AudioAttributes.Builder();
                 completePlayer.SetVolume(1, 1);
                 completePlayer.Looping = false;
@@ -270,7 +270,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
                 Android.Util.Log.Debug("notif", "To Play");
                 if (readyPlayer == null) {
                     Android.Util.Log.Debug("notif", "readyPlayer init 1");
-                    readyPlayer = MediaPlayer.Create(AndroidApplication.Context, AndroidResourc.Raw.Ready);
+                    readyPlayer = MediaPlayer.Create(AndroidApplication.Context, AndroidResource.Raw.Ready);
                     Android.Util.Log.Debug("notif", "readyPlayer init 2");
                     readyPlayer.SetVolume(1, 1);
 
@@ -282,7 +282,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
                     readyPlayer.Looping = false;
                 }
                 Android.Util.Log.Debug("notif", "readyPlayer init 8");
-                UpdateNotification(AndroidResourc.Raw.Ready, null, readyPlayer);
+                UpdateNotification(AndroidResource.Raw.Ready, null, readyPlayer);
             }
             
             Vibrate();
@@ -294,7 +294,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
             var resultPendingIntent = PendingIntent.GetActivity(AndroidApplication.Context, 0, resultIntent, PendingIntentFlags.CancelCurrent);
 
             notificationObject = new Notification.Builder(AndroidApplication.Context)
-                .SetSmallIcon(AndroidResourc.Drawable.ic_notification)
+                .SetSmallIcon(AndroidResource.Drawable.ic_notification)
                 .SetContentTitle(App.Translation.Translate("AreYouStillThere"))
                 .SetContentText(App.Translation.Translate("YouHaventInteractedForAWhile"))
                 .SetContentIntent(resultPendingIntent)
@@ -323,7 +323,7 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
             var resultPendingIntent = PendingIntent.GetActivity(AndroidApplication.Context, 0, resultIntent, PendingIntentFlags.CancelCurrent);
 
             notificationObject = new Notification.Builder(AndroidApplication.Context)
-                .SetSmallIcon(AndroidResourc.Drawable.ic_notification)
+                .SetSmallIcon(AndroidResource.Drawable.ic_notification)
                 .SetContentTitle("Your stopwatch is paused")
                 .SetContentText("You haven't interacted with your stopwatch for a while. It is now paused to conserve power")
                 .SetContentIntent(resultPendingIntent)
@@ -411,8 +411,8 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
             var resultIntent = new Intent(AndroidApplication.Context, typeof(MainActivity));
             var resultPendingIntent = PendingIntent.GetActivity(AndroidApplication.Context, 0, resultIntent, PendingIntentFlags.CancelCurrent);
 
-            var notificationObject = new Notification.Builder(AndroidApplication.Context)
-                .SetSmallIcon(AndroidResourc.Drawable.ic_notification)
+            var reminderBuilder = new Notification.Builder(AndroidApplication.Context)
+                .SetSmallIcon(AndroidResource.Drawable.ic_notification)
                 .SetContentTitle(App.Translation.Translate("LetsWorkout"))
                 .SetContentText(App.Translation.Translate("ConsistencyIsKey"))
                 .SetContentIntent(resultPendingIntent)
@@ -422,14 +422,14 @@ namespace FenbeVel.FitMate.Forms.Droid.Services
                 .SetCategory("alarm");
 
             if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.O) {
-                notificationObject.SetChannelId(CHANNEL_ID_COME_BACK);
+                reminderBuilder.SetChannelId(CHANNEL_ID_COME_BACK);
             } else {
                 #pragma warning disable CS0618
-                notificationObject.SetDefaults(NotificationDefaults.All & ~NotificationDefaults.Sound & ~NotificationDefaults.Vibrate);
+                reminderBuilder.SetDefaults(NotificationDefaults.All & ~NotificationDefaults.Sound & ~NotificationDefaults.Vibrate);
                 #pragma warning restore CS0618
             }
 
-            var notification = notificationObject.Build();
+            var notification = reminderBuilder.Build();
 
             var notificationIntent = new Intent(AndroidApplication.Context, typeof(NotifBroadcastReceiver));
             notificationIntent.PutExtra(NotifBroadcastReceiver.NOTIFICATION_ID, COME_BACK_NOTIF_ID);
