@@ -44,11 +44,11 @@ namespace FenbeVel.FitMate.Forms
 
             if (settings.CurrentGroupId.HasValue)
             {
-                if (settings.DatabaseVersion < 4)
+                if (settings.DatabaseVersion < Constants.CURRENT_DATABASE_VERSION)
                 {
                     MainPage = new NavigationPage(new Views.DataUpdatePage());
                 }
-                else if (settings.WelcomePageVersion < 1)
+                else if (settings.WelcomePageVersion < Constants.CURRENT_WELCOMEPAGE_VERSION)
                 {
                     MainPage = new NavigationPage(new Views.UpgradeUserWelcomePage());
                 }

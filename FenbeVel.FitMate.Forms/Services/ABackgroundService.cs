@@ -445,9 +445,9 @@ namespace FenbeVel.FitMate.Forms.Services
 			}
 			else
 			{
-				var csv = new Dictionary<string, string> { { "WorkoutName", currentWorkout?.GroupName }, { "HasWarmup", currentWorkout?.HasWarmupTime.ToString() },
+				var properties = new Dictionary<string, string> { { "WorkoutName", currentWorkout?.GroupName }, { "HasWarmup", currentWorkout?.HasWarmupTime.ToString() },
 				{ "ExerciseCount", currentWorkout?.Exercises?.Count.ToString() }, { "SetCount", currentWorkout?.NumOfWorkoutSets.ToString() } };
-				LogUtil.LogEvent("FailCommitWarmupHistory", csv, true);
+				LogUtil.LogEvent("FailCommitWarmupHistory", properties, true);
 			}
 		}
 

@@ -70,14 +70,14 @@ namespace FenbeVel.FitMate.Forms.Services
                 {
                     client.DefaultRequestHeaders.Clear();
 
-                    HttpResponseMessage xxRespMsg = await client.PostAsync(TOKEN_URL,
+                    HttpResponseMessage response = await client.PostAsync(TOKEN_URL,
                         new StringContent(JsonConvert.SerializeObject(accessTokenRequest), Encoding.UTF8, "application/json"));
 
-                    if (xxRespMsg.IsSuccessStatusCode)
+                    if (response.IsSuccessStatusCode)
                     {
-                        PartnerResponse ppResponse = JsonConvert.DeserializeObject<PartnerResponse>(await xxRespMsg.Content.ReadAsStringAsync());
+                        PartnerResponse tokenResponse = JsonConvert.DeserializeObject<PartnerResponse>(await response.Content.ReadAsStringAsync());
                         
-                        MessagingCenter.Send(ppResponse, "StravaAuthDone");
+                        MessagingCenter.Send(tokenResponse, "StravaAuthDone");
                     }
                     else
                     {
@@ -117,8 +117,8 @@ namespace FenbeVel.FitMate.Forms.Services
 
                 var content = new FormUrlEncodedContent(parameters);
 
-                HttpResponseMessage xxRespMsg = await client.PostAsync((Environment.GetEnvironmentVariable("FITMATE_SERVER_URL") ?? "https://www.strava.com") + "/api/v3/activities", content);
-                if (xxRespMsg.IsSuccessStatusCode || xxRespMsg.StatusCode == HttpStatusCode.Conflict)
+                HttpResponseMessage response = await client.PostAsync((Environment.GetEnvironmentVariable("FITMATE_SERVER_URL") ?? "https://www.strava.com") + "/api/v3/activities", content);
+                if (response.IsSuccessStatusCode || response.StatusCode == HttpStatusCode.Conflict)
                 {
                     settings.StravaCreateCount++;
                     await settingsRepo.SaveSettingsAsync();
@@ -128,7 +128,7 @@ namespace FenbeVel.FitMate.Forms.Services
                 else
                 {
                     settings.ClearStravaInfo();
-                    return $"HTTP {(int)xxRespMsg.StatusCode}: {xxRespMsg.ReasonPhrase}";
+                    return $"HTTP {(int)response.StatusCode}: {response.ReasonPhrase}";
                 }
             }
         }
@@ -156,16 +156,16 @@ namespace FenbeVel.FitMate.Forms.Services
             {
                 client.DefaultRequestHeaders.Clear();
 
-                HttpResponseMessage xxRespMsg = await client.PostAsync(TOKEN_URL,
+                HttpResponseMessage response = await client.PostAsync(TOKEN_URL,
                     new StringContent(JsonConvert.SerializeObject(refreshTokenRequest), Encoding.UTF8, "application/json"));
 
-                if (xxRespMsg.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
-                    PartnerResponse ppResponse = JsonConvert.DeserializeObject<PartnerResponse>(await xxRespMsg.Content.ReadAsStringAsync());
+                    PartnerResponse tokenResponse = JsonConvert.DeserializeObject<PartnerResponse>(await response.Content.ReadAsStringAsync());
 
-                    settings.StravaRefreshToken = ppResponse.refresh_token;
-                    settings.StravaAccessToken = ppResponse.access_token;
-                    settings.StravaAccessTokenExpireTick = DateTime.UtcNow.AddSeconds(ppResponse.expires_in - 60).Ticks;
+                    settings.StravaRefreshToken = tokenResponse.refresh_token;
+                    settings.StravaAccessToken = tokenResponse.access_token;
+                    settings.StravaAccessTokenExpireTick = DateTime.UtcNow.AddSeconds(tokenResponse.expires_in - 60).Ticks;
                     await settings.CommitStravaInfo();
                     return true;
                 }

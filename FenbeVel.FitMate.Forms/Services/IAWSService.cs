@@ -13,7 +13,6 @@ namespace FenbeVel.FitMate.Forms.Services
         Task SignIn(string userEmail, string password);
         Task<ConfirmSignUpResponse> VerifyAccount(string userEmail, string verificationCode);
         Task<ResendConfirmationCodeResponse> ResendVerificationCode(string userEmail);
-        Task<ResendConfirmationCodeResponse> ResendVerification(string userEmail) => ResendVerificationCode(userEmail);
         Task<ForgotPasswordResponse> ForgotPassword(string userEmail);
         Task<ConfirmForgotPasswordResponse> ConfirmForgotPassword(string userEmail, string verificationCode, string password);
         Task<ChangePasswordResponse> ChangePassword(string oldPassword, string newPassword);

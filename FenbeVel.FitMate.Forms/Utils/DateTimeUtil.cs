@@ -33,9 +33,9 @@ namespace FenbeVel.FitMate.Forms.Utils
             }
             else
             {
-                var sec = min.ToString();
-                if (min < 10) sec = "0" + sec;
-                return $"{hr}:{sec} {AppResources.HrNoCap}";
+                var minText = min.ToString();
+                if (min < 10) minText = "0" + minText;
+                return $"{hr}:{minText} {AppResources.HrNoCap}";
             }
         }
         public static string ShortenDurationDisplay(int hour, int min1, int min2, int sec1, int sec2)

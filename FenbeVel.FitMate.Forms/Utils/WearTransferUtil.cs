@@ -127,12 +127,12 @@ namespace FenbeVel.FitMate.Forms.Utils {
             return entities;
         }
 
-        public static string SerializeObject ( Dictionary<string, string> str ) {
-            return string.Join ( "``", str.Select ( pair => pair.Key + "~~" + pair.Value ) );
+        public static string SerializeObject ( Dictionary<string, string> fields ) {
+            return string.Join ( "``", fields.Select ( pair => pair.Key + "~~" + pair.Value ) );
         }
 
-        public static string SerializeObjects ( IEnumerable<Dictionary<string, string>> strings ) {
-            return string.Join ( "ææ", strings.Select ( str => SerializeObject ( str ) ) );
+        public static string SerializeObjects ( IEnumerable<Dictionary<string, string>> objects ) {
+            return string.Join ( "ææ", objects.Select ( fields => SerializeObject ( fields ) ) );
         }
     }
 }

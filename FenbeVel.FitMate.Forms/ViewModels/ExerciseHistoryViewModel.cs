@@ -28,7 +28,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 StartTimeString = new DateTime(history.StartTime, DateTimeKind.Utc).ToLocalTime().ToString("h:mm tt", CultureInfo.CurrentCulture);
                 ExerciseOrder = history.ExerciseOrder;
                 ExerciseTrainingOrder = history.ExerciseTrainingOrder;
-                StarTime = history.StartTime;
+                StartTime = history.StartTime;
                 Quantity = history.Quantity;
                 Note = history.Note;
                 QuantityGoal = history.QuantityGoal;
@@ -105,7 +105,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
         public int ExerciseOrder { get; private set; }
         public ExerciseTrainingOrder ExerciseTrainingOrder { get; set; }
 
-        public long StarTime { get; set; }
+        public long StartTime { get; set; }
 
         private string startTimeString;
         public string StartTimeString

@@ -171,8 +171,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                         }
                     }
                     await LoadWorkoutHistoryForCalendar(startOfCalendar.ToUniversalTime(), startOfNextCalendar.ToUniversalTime());
-                    var oldMilliseconds = DateTime.UtcNow.AddDays(-7).Ticks;
-                    await workoutHistoryRepo.DeleteOldWorkout(oldMilliseconds);
+                    await workoutHistoryRepo.DeleteOldWorkout(DateTime.UtcNow.AddDays(-7).Ticks);
                 }
                 catch (Exception ex)
                 {

@@ -351,7 +351,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             {
                 return false;
             }
-            return settings.CompleteWorkoutForRate % 5 == 0;
+            return settings.CompleteWorkoutForRate % Constants.COMPLETE_WORKOUT_RATE_PROMPT_THRESHOLD == 0;
         }
 
         public async Task CopyExistingWorkout()
@@ -566,12 +566,12 @@ namespace FenbeVel.FitMate.Forms.ViewModels
         {
             get
             {
-                var settings = clockService.GetCurrentWorkout();
-                var numOfExercise = settings.Exercises?.Count ?? 0;
+                var workout = clockService.GetCurrentWorkout();
+                var numOfExercise = workout.Exercises?.Count ?? 0;
                 var exText = numOfExercise > 1 ? AppResources.Exercises : AppResources.ExerciseNoCap;
-                var setCount = settings.NumOfWorkoutSets;
+                var setCount = workout.NumOfWorkoutSets;
                 var setText = setCount > 1 ? AppResources.SetsNoCap : AppResources.SetNoCap;
-                return $"{numOfExercise} {exText}, {setCount} {setText}, {settings.ExerciseOrder.GetShortDescription()}";
+                return $"{numOfExercise} {exText}, {setCount} {setText}, {workout.ExerciseOrder.GetShortDescription()}";
             }
         }
 

@@ -116,7 +116,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                     && !string.IsNullOrWhiteSpace(verCode3) && verCode3.Length == 1
                     && !string.IsNullOrWhiteSpace(verCode4) && verCode4.Length == 1
                     && !string.IsNullOrWhiteSpace(verCode5) && verCode5.Length == 1
-                    && !string.IsNullOrWhiteSpace(password) && password.Length >= 8
+                    && !string.IsNullOrWhiteSpace(password) && password.Length >= Constants.MIN_PASSWORD_LENGTH
                     && string.Equals(password, confirmPassword, StringComparison.Ordinal);
             }
         }

@@ -141,7 +141,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
 
             clockService.SetCurrentWorkout(NewGroup,null, null);
             if (Origin == WorkoutSetupPageOrigin.Migration_1) {
-                settings.DatabaseVersion = 4;
+                settings.DatabaseVersion = Constants.CURRENT_DATABASE_VERSION;
                 await settingsRepo.SaveSettingsAsync();
             }
         }
@@ -167,7 +167,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             set {
                 if (newWorkoutName != value)
                 {
-                    if (value != null && value.Length > 20) value = value.Substring(0, 20);
+                    if (value != null && value.Length > Constants.ENTRY_MAX_LENGTH) value = value.Substring(0, Constants.ENTRY_MAX_LENGTH);
                     newWorkoutName = value;
                     OnPropertyChanged(nameof(NewWorkoutName));
                     IsDirty = true;

@@ -82,7 +82,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 settings.CurrentGroupId = firstGroup.GroupId;
                 result = true;
             }
-            settings.DatabaseVersion = 4;
+            settings.DatabaseVersion = Constants.CURRENT_DATABASE_VERSION;
             await settingsRepo.SaveSettingsAsync();
             return result;
         }

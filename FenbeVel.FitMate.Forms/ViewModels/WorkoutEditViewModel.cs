@@ -15,7 +15,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
         public bool IsExercisesDirty { get; set; }
 
         private readonly IBackgroundService backgroundService;
-        private HashSet<int> ToDeleteExercises = new HashSet<int>();
+        private HashSet<int> ToDeleteExerciseIds = new HashSet<int>();
         private HashSet<string> ToDeleteExerciseGlobalIds = new HashSet<string>();
 
         public WorkoutEditViewModel()
@@ -160,7 +160,7 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             int toDelete = Exercises[roundOrder].ExerciseId;
             if (toDelete != 0)
             {
-                ToDeleteExercises.Add(toDelete);
+                ToDeleteExerciseIds.Add(toDelete);
             }
 
             string toDeleteGlobal = Exercises[roundOrder].GlobalId;
@@ -303,16 +303,16 @@ namespace FenbeVel.FitMate.Forms.ViewModels
             }
             await exerciseRepo.UpdateExercises(currentWorkout.GroupId, toUpdateExercises);
             currentWorkout.Exercises = newExercises;
-            foreach (int exerciseId in ToDeleteExercises)
+            foreach (int exerciseId in ToDeleteExerciseIds)
             {
                 await exerciseRepo.DeleteExercise(exerciseId);
             }
 
             if (ToDeleteExerciseGlobalIds?.Count > 0)
             {
-                await shadowRepo.UpdateExercises(ToDeleteExerciseGlobalIds.Select(exe => new ShadowExercise
+                await shadowRepo.UpdateExercises(ToDeleteExerciseGlobalIds.Select(globalId => new ShadowExercise
                 {
-                    GlobalId = exe,
+                    GlobalId = globalId,
                     LastModifiedUTC = DateTime.UtcNow.Ticks
                 }));
             }

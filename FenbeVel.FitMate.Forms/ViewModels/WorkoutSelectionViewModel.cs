@@ -114,12 +114,10 @@ namespace FenbeVel.FitMate.Forms.ViewModels
                 ObservableCollection<WorkoutViewModel> result = new ObservableCollection<WorkoutViewModel>();
                 var workoutList = await workoutRepo.GetNonCurrentWorkoutWithExercises(
                     clockService.GetCurrentWorkout().GroupId);
-                int index = 0;
                 foreach (var wk in workoutList)
                 {
                     WorkoutViewModel workoutViewModel = new WorkoutViewModel(wk);
                     result.Add(workoutViewModel);
-                    index++;
                 }
                 Device.BeginInvokeOnMainThread(() =>
                 {

@@ -162,7 +162,7 @@ namespace FenbeVel.FitMate.Forms.Views
         private void NameInput_OnTextChanged(object sender, TextChangedEventArgs e)
         {
             var entry = (Entry)sender;
-            if (!string.IsNullOrWhiteSpace(e.NewTextValue) && e.NewTextValue.Length > 20)
+            if (!string.IsNullOrWhiteSpace(e.NewTextValue) && e.NewTextValue.Length > Constants.ENTRY_MAX_LENGTH)
             {
                 entry.TextChanged -= NameInput_OnTextChanged;
                 entry.Text = e.OldTextValue;
@@ -172,9 +172,9 @@ namespace FenbeVel.FitMate.Forms.Views
 
         private void Note_OnClicked(object sender, EventArgs e)
         {
-            var setting = (AddEditRoundViewModel)BindingContext;
+            var context = (AddEditRoundViewModel)BindingContext;
             LogUtil.LogEvent("ExerciseEditNote");
-            Navigation.PushModalAsync(new NavigationPage(new NotePage(AppResources.ExerciseNote, setting.GetOriginalNoteString(), SetNote))
+            Navigation.PushModalAsync(new NavigationPage(new NotePage(AppResources.ExerciseNote, context.GetOriginalNoteString(), SetNote))
             {
                 BarBackgroundColor = FormsConstants.Primary, BarTextColor = Color.White
             });

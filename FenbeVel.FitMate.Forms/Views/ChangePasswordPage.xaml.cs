@@ -32,9 +32,9 @@ namespace FenbeVel.FitMate.Forms.Views
             viewModel.VerificationErrorLink = string.Empty;
             viewModel.IsLoading = true;
 
-            if (string.IsNullOrWhiteSpace(viewModel.Password) || viewModel.Password.Length < 8
+            if (string.IsNullOrWhiteSpace(viewModel.Password) || viewModel.Password.Length < Constants.MIN_PASSWORD_LENGTH
                                                               || string.IsNullOrWhiteSpace(viewModel.OldPassword) ||
-                                                              viewModel.OldPassword.Length < 8)
+                                                              viewModel.OldPassword.Length < Constants.MIN_PASSWORD_LENGTH)
             {
                 viewModel.VerificationError = AppResources.InvalidPasswordLength;
                 viewModel.IsLoading = false;

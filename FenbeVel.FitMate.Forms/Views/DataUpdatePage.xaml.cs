@@ -1,5 +1,6 @@
 using FenbeVel.FitMate.Forms.Repositories;
 using FenbeVel.FitMate.Forms.Resources;
+using FenbeVel.FitMate.Forms.Utils;
 using FenbeVel.FitMate.Forms.ViewModels;
 using System;
 using System.Threading.Tasks;
@@ -24,7 +25,7 @@ namespace FenbeVel.FitMate.Forms.Views
             var settings = settingsRepo.Get();
             Task.Run(async () =>
             {
-                if (settings.DatabaseVersion < 4)
+                if (settings.DatabaseVersion < Constants.CURRENT_DATABASE_VERSION)
                 {
                     var vm = (DataUpdateViewModel)BindingContext;
 
@@ -40,11 +41,11 @@ namespace FenbeVel.FitMate.Forms.Views
                     if (settings.DatabaseVersion < 4)
                         await vm.UpgradeDatabaseToV4();
 
-                    settings.DatabaseVersion = 4;
+                    settings.DatabaseVersion = Constants.CURRENT_DATABASE_VERSION;
                     await settingsRepo.SaveSettingsAsync();
                 }
 
-                if (settings.WelcomePageVersion < 1)
+                if (settings.WelcomePageVersion < Constants.CURRENT_WELCOMEPAGE_VERSION)
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         Navigation.PushAsync(new UpgradeUserWelcomePage());

@@ -1,4 +1,4 @@
-using Syncfusion.SfListView.XForms;
+using Syncfusion.ListView.XForms;
 using FenbeVel.FitMate.Forms.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -169,7 +169,6 @@ namespace FenbeVel.FitMate.Forms.Views
 
         private void Dup_OnClicked(object sender, EventArgs e)
         {
-            MainViewModel context = (MainViewModel) BindingContext;
             OtherWorkoutSelect_OnClicked(sender, e);
             
             LogUtil.LogEvent("CopyExisting");

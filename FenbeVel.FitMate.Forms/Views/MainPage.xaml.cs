@@ -116,28 +116,28 @@ namespace FenbeVel.FitMate.Forms.Views
 
         private View SetupSpotifyTab()
         {
-            var sfListView = new Grid();
-            sfListView.VerticalOptions = LayoutOptions.FillAndExpand;
-            sfListView.HorizontalOptions = LayoutOptions.FillAndExpand;
-            sfListView.Margin = new Thickness(0);
-            sfListView.ColumnSpacing = 0;
-            sfListView.RowSpacing = 0;
-            sfListView.RowDefinitions.Add(new RowDefinition
+            var tabGrid = new Grid();
+            tabGrid.VerticalOptions = LayoutOptions.FillAndExpand;
+            tabGrid.HorizontalOptions = LayoutOptions.FillAndExpand;
+            tabGrid.Margin = new Thickness(0);
+            tabGrid.ColumnSpacing = 0;
+            tabGrid.RowSpacing = 0;
+            tabGrid.RowDefinitions.Add(new RowDefinition
             {
                 Height = new GridLength(1, GridUnitType.Auto)
             });
 
-            sfListView.RowDefinitions.Add(new RowDefinition
+            tabGrid.RowDefinitions.Add(new RowDefinition
             {
                 Height = new GridLength(1, GridUnitType.Star)
             });
 
-            sfListView.RowDefinitions.Add(new RowDefinition
+            tabGrid.RowDefinitions.Add(new RowDefinition
             {
                 Height = new GridLength(1, GridUnitType.Auto)
             });
 
-            sfListView.ColumnDefinitions.Add(new ColumnDefinition
+            tabGrid.ColumnDefinitions.Add(new ColumnDefinition
             {
                 Width = new GridLength(1, GridUnitType.Star)
             });
@@ -279,13 +279,13 @@ namespace FenbeVel.FitMate.Forms.Views
             openButton.SetBinding(IsVisibleProperty, new Binding("SpotifyVisible"));
             openButton.Clicked += OpenSpotify_OnClicked;
 
-            sfListView.Children.Add(authStack);
-            sfListView.Children.Add(controlStack);
-            sfListView.Children.Add(errorLabel);
-            sfListView.Children.Add(trackStack, 0, 1);
-            sfListView.Children.Add(openButton, 0, 2);
+            tabGrid.Children.Add(authStack);
+            tabGrid.Children.Add(controlStack);
+            tabGrid.Children.Add(errorLabel);
+            tabGrid.Children.Add(trackStack, 0, 1);
+            tabGrid.Children.Add(openButton, 0, 2);
 
-            return sfListView;
+            return tabGrid;
         }
 
         private void OpenSpotify_OnClicked(object sender, EventArgs e)

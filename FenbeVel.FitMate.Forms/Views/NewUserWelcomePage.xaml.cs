@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using FenbeVel.FitMate.Forms.Repositories;
+using FenbeVel.FitMate.Forms.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -23,7 +24,7 @@ namespace FenbeVel.FitMate.Forms.Views
         private void OK_OnClicked(object sender, EventArgs e)
         {
             var settingsRepo = DependencyService.Get<ISettingsRepository>();
-            settingsRepo.Get().WelcomePageVersion = 1;
+            settingsRepo.Get().WelcomePageVersion = Constants.CURRENT_WELCOMEPAGE_VERSION;
 
             Task.Run(async () =>
             {

@@ -13,7 +13,7 @@ namespace FenbeVel.FitMate.Forms.Views
     public partial class RoundHistoryPage : ContentPage
     {
         bool isWorkoutOngoing;
-        int currentEditNoteIndex;
+        int currentExerciseIndex;
 
         public RoundHistoryPage(WorkoutHistoryViewModel workout)
         {
@@ -49,12 +49,12 @@ namespace FenbeVel.FitMate.Forms.Views
         {
             //get the current index of the tapped item
             if (!(sender is Button button)) return;
-            currentEditNoteIndex = (int)button.CommandParameter;
+            currentExerciseIndex = (int)button.CommandParameter;
             var vm = (RoundHistoryViewModel)BindingContext;
 
-            if (currentEditNoteIndex >= vm.ExerciseHistories.Count) return;
+            if (currentExerciseIndex >= vm.ExerciseHistories.Count) return;
 
-            var buttons = vm.ExerciseHistories[currentEditNoteIndex].Type == ExerciseType.QuantityBased
+            var buttons = vm.ExerciseHistories[currentExerciseIndex].Type == ExerciseType.QuantityBased
                 ? new[] {AppResources.ExerciseProgress, AppResources.Note, AppResources.EditGoal}
                 : new[] {AppResources.ExerciseProgress, AppResources.Note};
 
@@ -73,24 +73,24 @@ namespace FenbeVel.FitMate.Forms.Views
                 }
                 else if (action == AppResources.EditGoal)
                 {
-                    await vm.ExerciseHistories[currentEditNoteIndex].QuantityEdit();
+                    await vm.ExerciseHistories[currentExerciseIndex].QuantityEdit();
                 }
             });
         }
 
         private void ExerciseProgress_OnClicked()
         {
-            var workoutHistory =
-                ((RoundHistoryViewModel)BindingContext).ExerciseHistories[currentEditNoteIndex];
-                Navigation.PushAsync(new ExerciseProgressPage(workoutHistory.ExerciseGlobalId));
+            var exerciseHistory =
+                ((RoundHistoryViewModel)BindingContext).ExerciseHistories[currentExerciseIndex];
+                Navigation.PushAsync(new ExerciseProgressPage(exerciseHistory.ExerciseGlobalId));
         }
 
         private void Note_OnClicked()
         {
-            var workoutHistory =
-                ((RoundHistoryViewModel)BindingContext).ExerciseHistories[currentEditNoteIndex];
+            var exerciseHistory =
+                ((RoundHistoryViewModel)BindingContext).ExerciseHistories[currentExerciseIndex];
             var notePage = new NavigationPage(new NotePage(AppResources.ExerciseHistoryNote,
-                workoutHistory.Note, UpdateNote))
+                exerciseHistory.Note, UpdateNote))
             {
                 BarBackgroundColor = FormsConstants.Primary,
                 BarTextColor = Color.White
@@ -100,7 +100,7 @@ namespace FenbeVel.FitMate.Forms.Views
 
         private async Task UpdateNote(string newNote)
         {
-            await ((RoundHistoryViewModel)BindingContext).UpdateHistoryNote(currentEditNoteIndex, newNote);
+            await ((RoundHistoryViewModel)BindingContext).UpdateHistoryNote(currentExerciseIndex, newNote);
         }
     }
 }

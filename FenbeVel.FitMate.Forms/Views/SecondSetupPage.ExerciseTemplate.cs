@@ -5,9 +5,9 @@ namespace FenbeVel.FitMate.Forms.Views
 {
 	public partial class SecondSetupPage : ContentPage
 	{
-		private object LoadExerciseTemplate () => new dn { root = this, parentValues = new object[] { this } }.LoadDataTemplate ();
+		private object LoadExerciseTemplate () => new ExerciseTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate ();
 
-		private sealed partial class dn {
+		private sealed partial class ExerciseTemplate {
 			internal SecondSetupPage root;
 			internal object[] parentValues;
 

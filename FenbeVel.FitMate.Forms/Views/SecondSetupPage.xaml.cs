@@ -320,7 +320,7 @@ namespace FenbeVel.FitMate.Forms.Views
         private void NameInput_OnTextChanged(object sender, TextChangedEventArgs e)
         {
             var entry = (Entry) sender;
-            if (!string.IsNullOrWhiteSpace(e.NewTextValue) && e.NewTextValue.Length > 20)
+            if (!string.IsNullOrWhiteSpace(e.NewTextValue) && e.NewTextValue.Length > Constants.ENTRY_MAX_LENGTH)
             {
                 entry.TextChanged -= NameInput_OnTextChanged;
                 entry.Text = e.OldTextValue;

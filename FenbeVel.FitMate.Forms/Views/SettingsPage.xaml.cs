@@ -153,16 +153,15 @@ namespace FenbeVel.FitMate.Forms.Views
             SettingsViewModel context = (SettingsViewModel)BindingContext;
             Task.Run(async () =>
             {
-                Action showError = null, endSync = null;
                 try
                 {
                     await context.Sync();
                 }
                 catch (NotAuthorizedException)
                 {
-                    Device.BeginInvokeOnMainThread(showError ??= new Action(() =>
+                    Device.BeginInvokeOnMainThread(() =>
                         Navigation.PushAsync(new SignInPage(SignInPageOrigin.Settings,
-                            AppResources.YourSessionExpired, false))));
+                            AppResources.YourSessionExpired, false)));
                 }
                 catch (Exception ex)
                 {
@@ -172,7 +171,7 @@ namespace FenbeVel.FitMate.Forms.Views
                 }
                 finally
                 {
-                    Device.BeginInvokeOnMainThread(endSync ??= new Action(() => context.IsSyncing = false));
+                    Device.BeginInvokeOnMainThread(() => context.IsSyncing = false);
                 }
             });
         }

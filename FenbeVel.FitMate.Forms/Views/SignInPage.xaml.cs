@@ -62,7 +62,7 @@ namespace FenbeVel.FitMate.Forms.Views
 
             if (!vm.EmailAddress.IsValidEmail()
                 || string.IsNullOrWhiteSpace(vm.Password)
-                || vm.Password.Length < 8)
+                || vm.Password.Length < Constants.MIN_PASSWORD_LENGTH)
             {
                 vm.VerificationError = AppResources.InvalidCredentials;
                 vm.IsLoading = false;
@@ -92,7 +92,7 @@ namespace FenbeVel.FitMate.Forms.Views
             var context = (SignInViewModel) BindingContext;
 
             if (string.IsNullOrWhiteSpace(context.Password)
-                || context.Password.Length < 8)
+                || context.Password.Length < Constants.MIN_PASSWORD_LENGTH)
             {
                 PasswordEntry.Focus();
                 return;
@@ -116,7 +116,7 @@ namespace FenbeVel.FitMate.Forms.Views
 
             if (context.EmailAddress.IsValidEmail()
                 && !string.IsNullOrWhiteSpace(context.Password)
-                && context.Password.Length>=8)
+                && context.Password.Length>=Constants.MIN_PASSWORD_LENGTH)
             {
                 context.VerificationError = string.Empty;
                 context.VerificationErrorLink = string.Empty;

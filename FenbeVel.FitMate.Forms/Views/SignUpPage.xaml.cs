@@ -40,7 +40,7 @@ namespace FenbeVel.FitMate.Forms.Views {
                 context.VerificationError = AppResources.InvalidEmail;
                 context.IsLoading = false;
                 return;
-            } else if (string.IsNullOrWhiteSpace(context.Password) || context.Password.Length < 8) {
+            } else if (string.IsNullOrWhiteSpace(context.Password) || context.Password.Length < Constants.MIN_PASSWORD_LENGTH) {
                 context.VerificationError = AppResources.InvalidPasswordLength;
                 context.IsLoading = false;
                 return;

@@ -1,4 +1,5 @@
 using FenbeVel.FitMate.Forms.Repositories;
+using FenbeVel.FitMate.Forms.Utils;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -18,7 +19,7 @@ namespace FenbeVel.FitMate.Forms.Views
         {
             var settingRepo = DependencyService.Get<ISettingsRepository>();
             var settings = settingRepo.Get();
-            settings.WelcomePageVersion = 1;
+            settings.WelcomePageVersion = Constants.CURRENT_WELCOMEPAGE_VERSION;
             Task.Run(async () =>
             {
                 await settingRepo.SaveSettingsAsync();

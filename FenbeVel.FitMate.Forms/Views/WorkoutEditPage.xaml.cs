@@ -49,7 +49,7 @@ namespace FenbeVel.FitMate.Forms.Views
         private void NameInput_OnTextChanged(object sender, TextChangedEventArgs e)
         {
             var nameInput = (Entry) sender;
-            if (string.IsNullOrWhiteSpace(e.NewTextValue) || e.NewTextValue.Length <= 20) return;
+            if (string.IsNullOrWhiteSpace(e.NewTextValue) || e.NewTextValue.Length <= Constants.ENTRY_MAX_LENGTH) return;
             nameInput.TextChanged -= NameInput_OnTextChanged;
             nameInput.Text = e.OldTextValue;
             nameInput.TextChanged += NameInput_OnTextChanged;

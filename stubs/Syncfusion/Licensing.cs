@@ -1,5 +1,4 @@
-// Stand-in for Syncfusion.Licensing: the key is taken and nothing is checked. Also the two namespaces FitMate only
-// names in using directives (Syncfusion.Data.Extensions, Syncfusion.SfListView.XForms): a namespace needs a type.
+// Stand-in for Syncfusion.Licensing: the key is taken and nothing is checked.
 namespace Syncfusion.Licensing
 {
     public static class SyncfusionLicenseProvider
@@ -7,19 +6,5 @@ namespace Syncfusion.Licensing
         public static void RegisterLicense(string licenseKey)
         {
         }
-    }
-}
-
-namespace Syncfusion.Data.Extensions
-{
-    static class NamespaceHolder
-    {
-    }
-}
-
-namespace Syncfusion.SfListView.XForms
-{
-    static class NamespaceHolder
-    {
     }
 }

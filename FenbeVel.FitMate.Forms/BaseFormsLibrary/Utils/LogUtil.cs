@@ -8,7 +8,7 @@ using Xamarin.Forms;
 
 namespace FenbeVel.BaseFormsLibrary.Utils
 {
-    // logs to the console (standard error, beside the device's screen) and, where a local log service is registered, to its daily log file
+    // logs to the console (standard error) and, where a local log service is registered, to its daily log file
     public static class LogUtil
     {
         private static readonly object locker = new object();
