@@ -6,15 +6,6 @@ using Xamarin.Forms;
 
 namespace FenbeVel.FitMate.Forms.Views
 {
-    public class EscapeEditor : Editor
-    {
-        public EscapeEditor ()
-        {
-        }
-    }
-}
-namespace FenbeVel.FitMate.Forms.Views
-{
 	public partial class ExerciseOrderSelectionPage : ContentPage
     {
 		public ExerciseOrderSelectionPage(ExerciseTrainingOrder currentSelection, Action<ExerciseTrainingOrder> commitAction)

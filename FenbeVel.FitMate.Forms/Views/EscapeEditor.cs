@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace FenbeVel.FitMate.Forms.Views
+{
+    public class EscapeEditor : Editor
+    {
+        public EscapeEditor ()
+        {
+        }
+    }
+}
